@@ -1,0 +1,37 @@
+using System;
+using System.Text;
+using System.Security.Cryptography;
+
+namespace BrariTro.Episode1.Controller.AI
+{
+    public class PseudoRandom
+    {
+        private RandomNumberGenerator generator;
+        private byte[] data;
+
+        public PseudoRandom()
+        {
+            generator = new RNGCryptoServiceProvider();
+            data = new byte[260];
+        }
+
+        public Int32 GetInt32()
+        {
+            generator.GetBytes(data);
+            return BitConverter.ToInt32(data, (int)data[1]);
+        }
+
+        public Int32 GetInt32(int min, int max)
+        {
+            int res = GetInt32() + min;
+            return res % (max + 1);
+        }
+
+        public Int32 GetInt32(int max)
+        {
+            Int32 rr = GetInt32() % max;
+            if (rr < 0) return -rr;
+            return rr;
+        }
+    }
+}

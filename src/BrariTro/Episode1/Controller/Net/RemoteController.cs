@@ -1,0 +1,11 @@
+using CyviTia.Phone.Net;
+using BrariTro.Episode1.Controller;
+
+namespace BrariTro.Episode1.Controller.Net
+{
+    class RemoteController
+    {
+    }
+
+
+}

@@ -1,0 +1,9 @@
+using Microsoft.Xna.Framework;
+
+namespace BrariTro.Components
+{
+    public interface IExternalInitilizer
+    {
+        void Initialize(GameComponentCollection components);
+    }
+}

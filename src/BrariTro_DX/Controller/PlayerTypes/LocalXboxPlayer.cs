@@ -1,0 +1,49 @@
+using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+namespace BrariTro.Episode1.Controller
+{
+    class LocalXboxPlayer : APlayer
+    {
+
+
+        GamePadState ActualState;
+
+        PlayerIndex index;
+        private int id;
+
+        public LocalXboxPlayer(String Name, int playerID)
+            : base(Name)
+        {
+            id = playerID;
+            if (playerID >= 0 && playerID <= 3)
+            {
+                index = (PlayerIndex)playerID;
+            }
+        }
+
+        public override void Update()
+        {
+            base.Update();
+            ActualState = GamePad.GetState(index);
+            if (!ActualState.IsConnected)
+                return;
+            bool moveLeft = ActualState.IsButtonDown(Buttons.DPadLeft) || ActualState.IsButtonDown(Buttons.LeftThumbstickLeft);
+            SetState(moveLeft, 1);
+            bool moveRight = ActualState.IsButtonDown(Buttons.DPadRight) || ActualState.IsButtonDown(Buttons.LeftThumbstickRight);
+            SetState(moveRight, 3);
+            bool jump = ActualState.IsButtonDown(Buttons.DPadUp) || ActualState.IsButtonDown(Buttons.LeftThumbstickUp);
+            SetState(jump, 0);
+            bool duck = ActualState.IsButtonDown(Buttons.DPadDown) || ActualState.IsButtonDown(Buttons.LeftThumbstickDown);
+            SetState(duck, 2);
+            bool action = ActualState.IsButtonDown(Buttons.A) || ActualState.IsButtonDown(Buttons.LeftTrigger);
+            SetState(action, 4);
+            bool defence = ActualState.IsButtonDown(Buttons.B) || ActualState.IsButtonDown(Buttons.LeftTrigger);
+            SetState(defence, 5);
+        }
+
+        public override void Dispose()
+        {
+        }
+    }
+}
