@@ -10,14 +10,6 @@ using BrariTro.Util;
 
 namespace BrariTro.Episode1.Controller.Net
 {
-    public enum GameStatePacketType : byte
-    {
-        CharacterStateL,
-        CharacterStateR,
-        NextCharacterRespawn,
-        PowerupReset,
-        CharacterStatistics
-    }
     public class GameStatePacket
     {
         public const ushort SequenceLength = 5;
@@ -154,7 +146,7 @@ namespace BrariTro.Episode1.Controller.Net
             gameStateSequenceSend = 1;
 
             NetStats stat;
-            foreach (var p in this.game.players.Values)
+            foreach (NetPlayer p in this.game.players.Values)
             {
                 stat = new NetStats()
                 {

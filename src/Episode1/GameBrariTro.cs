@@ -14,7 +14,6 @@ using BrariTro.Controller.AI;
 using BrariTro.Episode1.Controller;
 using ExternalClasses.Sounds;
 using ExternalClasses.Animations;
-using ExternalClasses.Physics;
 using BrariTro.Util;
 using BrariTro.Episode1.Controller.Net;
 using System.Collections.Specialized;
@@ -25,12 +24,9 @@ using FarseerPhysics;
 using System.Diagnostics;
 using BrariTro.GA;
 using BrariTro.TextureMenu;
-using BrariTro.Episode1.Util;
-using BrariTro.Episode1.Components.ModelPackage;
 using CyviTia.XNA.RemoteController;
 using System.Net;
 using Microsoft.Xna.Framework.Media;
-using BrariTro.Episode1.Components.Characters;
 using System.Threading;
 
 namespace BrariTro.Episode1

@@ -10,6 +10,7 @@ namespace BrariTro.Controller.AI
     public class IntelligentPlayer : APlayer, IOperationPlayer
     {
         public static int fp=6;
+        public static int IteratorPositions { get; set; }
 
         private PlayableCharacter character;
         PlatformEdge? desiredPlatform = null;

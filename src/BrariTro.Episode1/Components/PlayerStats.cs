@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
-using BrariTro.Episode1.Level;
 using FARSeerIO = FarseerPhysics.Dynamics;
 using System.ComponentModel;
 

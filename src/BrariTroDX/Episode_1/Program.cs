@@ -1,5 +1,4 @@
 using System;
-using System.Windows.Forms;
 using BrariTro.Episode1;
 using System.Threading;
 using System.Globalization;

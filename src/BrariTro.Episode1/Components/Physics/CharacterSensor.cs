@@ -1,4 +1,3 @@
-using BrariTro.Episode1.Level;
 using AForge.Fuzzy;
 using Microsoft.Xna.Framework;
 using BrariTro.Episode1.Primitives3D;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Factories;
-using BrariTro.Episode1.Level;
 using BrariTro.Episode1.Levels;
 using MotorSphereContact = FarseerPhysics.Dynamics.Contacts.Contact;
 using FARCollision = FarseerPhysics.Collision.Shapes;

@@ -1,6 +1,4 @@
 using FarseerPhysics.Dynamics;
-using FarseerPhysics.DebugViews;
-using FarseerPhysics.Controllers;
 using FarseerPhysics.Factories;
 using FarseerPhysics.Collision;
 
@@ -8,7 +6,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 
-using BrariTro.Episode1.Characters.Fighters;
 
 using FarseerPhysics.Dynamics.Contacts;
 

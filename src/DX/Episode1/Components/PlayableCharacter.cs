@@ -257,7 +257,7 @@ namespace BrariTro.Episode1.Components
             this.preset = preset;
             this.Name = name;
             this.game = game;
-            this.AnimPlayer = new MultiAnimationPlayer(new ExternalClasses.Animations.Animations(content));
+            this.AnimPlayer = new MultiAnimationPlayer(new global::ExternalClasses.Animations.Animations(content));
         }
 
         protected override void LoadContent()

@@ -6,7 +6,6 @@ using BrariTro.Controller.AI;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Contacts;
 using BrariTro.Controller;
-using Microsoft.Phone.Shell;
 using BrariTro.Episode1.Levels;
 using FarseerPhysics.Dynamics.Joints;
 using BrariTro.Episode1.Components;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using BrariTro.Episode1.Levels;
-using BrariTro.Episode1.Attacks;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Media;
 using BrariTro.Episode1.Configuration;

@@ -1,4 +1,3 @@
-using Microsoft.Phone.Net.NetworkInformation;
 
 namespace BrariTro.Episode1.Controller.Net
 {
