@@ -11,6 +11,7 @@ namespace BrariTro.Episode1.Configuration
     /// <summary>
     /// The presets of Configuration/ModelCollector.xml with their textures loaded.
     /// </summary>
+    [XmlRoot("ModelCollector")]
     public class ModelCollector : List<ModelPreset>
     {
         /// <summary>
