@@ -1,0 +1,143 @@
+using System.Collections.Generic;
+using System.Xml.Serialization;
+using BrariTro.Episode1.Configuration;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace BrariTro.TextureMenu
+{
+    /// <summary>
+    /// A list changed in place with Left/Right (wrapping at both ends). It remembers the value last applied and goes
+    /// back to it when its menu is left with Back.
+    /// </summary>
+    public interface IInlineList
+    {
+        void SettingsApplied();
+    }
+
+    public class InlineStringList : AMenuItem, IInlineList
+    {
+        private int appliedIndex;
+
+        [XmlElement("Option")]
+        public List<string> Options { get; set; } = new List<string>();
+
+        /// <summary>The selected option; setting a value that is not an option leaves the selection.</summary>
+        [XmlIgnore]
+        public string SelectedValue
+        {
+            get { return Options[SelectedIndex]; }
+            set
+            {
+                int index = Options.IndexOf(value);
+                if (index >= 0)
+                {
+                    SelectedIndex = index;
+                }
+            }
+        }
+
+        [XmlAttribute]
+        public int SelectedIndex { get; set; }
+
+        public void SettingsApplied()
+        {
+            appliedIndex = SelectedIndex;
+        }
+
+        internal override void LoadContent(ContentManager content, MenuManager manager)
+        {
+            appliedIndex = SelectedIndex;
+        }
+
+        internal override void Change(int step)
+        {
+            if (Options.Count > 0)
+            {
+                SelectedIndex = (SelectedIndex + step + Options.Count) % Options.Count;
+            }
+        }
+
+        internal override void Restore()
+        {
+            SelectedIndex = appliedIndex;
+        }
+
+        internal override void DrawValue(MenuManager manager, SpriteBatch spriteBatch, Color color, Rectangle area, bool selected)
+        {
+            if (Options.Count > 0)
+            {
+                manager.DrawText(spriteBatch, "<  " + SelectedValue + "  >", area, ForeColor, 0.5f);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Model presets (assigned by the game); draws the selected preset's Preview and its ModelName.
+    /// </summary>
+    public class InlineTextureList : AMenuItem, IInlineList
+    {
+        private int appliedIndex;
+
+        [XmlIgnore]
+        public List<ModelPreset> Options { get; set; } = new List<ModelPreset>();
+
+        [XmlIgnore]
+        public ModelPreset SelectedValue
+        {
+            get { return Options[SelectedIndex]; }
+            set
+            {
+                int index = Options.IndexOf(value);
+                if (index >= 0)
+                {
+                    SelectedIndex = index;
+                }
+            }
+        }
+
+        [XmlAttribute]
+        public int SelectedIndex { get; set; }
+
+        public void SettingsApplied()
+        {
+            appliedIndex = SelectedIndex;
+        }
+
+        internal override void LoadContent(ContentManager content, MenuManager manager)
+        {
+            appliedIndex = SelectedIndex;
+        }
+
+        internal override void Change(int step)
+        {
+            if (Options.Count > 0)
+            {
+                SelectedIndex = (SelectedIndex + step + Options.Count) % Options.Count;
+            }
+        }
+
+        internal override void Restore()
+        {
+            SelectedIndex = appliedIndex;
+        }
+
+        internal override void DrawValue(MenuManager manager, SpriteBatch spriteBatch, Color color, Rectangle area, bool selected)
+        {
+            if (Options.Count > 0)
+            {
+                ModelPreset preset = SelectedValue;
+                int line = manager.NormalFont.LineSpacing + 8;
+                if (preset.Preview != null)
+                {
+                    manager.DrawFitted(spriteBatch, preset.Preview, new Rectangle(area.X + 8, area.Y + 8, area.Width - 16, area.Height - line - 8), color);
+                }
+                var row = new Rectangle(area.X, area.Bottom - line, area.Width, line);
+                manager.DrawText(spriteBatch, "<", row, ForeColor, 0f);
+                manager.DrawText(spriteBatch, ">", row, ForeColor, 1f);
+                manager.DrawText(spriteBatch, preset.ModelName, new Rectangle(row.X + 20, row.Y, row.Width - 40, line), ForeColor, 0.5f);
+            }
+        }
+    }
+}
