@@ -28,6 +28,8 @@ using CyviTia.XNA.RemoteController;
 using System.Net;
 using Microsoft.Xna.Framework.Media;
 using System.Threading;
+using Microsoft.Xna.Framework.Input.Touch;
+using Microsoft.Phone.Tasks;
 
 namespace BrariTro.Episode1
 {
@@ -254,6 +256,7 @@ namespace BrariTro.Episode1
         #region Network game Netowrking events
         void session_GameSessionReady(GameSession ses)
         {
+            this.InitializeLevel(InitializeGame_Network);
         }
 
         void session_ReadinessChanged(GroupMember gm)
@@ -504,7 +507,7 @@ namespace BrariTro.Episode1
             if (this.initializedLevel != (this.ListMaps.SelectedValue as ModelPreset).Param)
             {
                 this.loadingPoints = 0;
-                this.TargetElapsedTime = TimeSpan.FromMilliseconds(300);
+                this.TargetElapsedTime = TimeSpan.FromMilliseconds(30);
                 this.gameInitializing = false;
 
                 this.initializedLevel = String.Empty;
@@ -571,6 +574,7 @@ namespace BrariTro.Episode1
 
         public void ShareAchievements()
         {
+            new ShareStatusTask { Status = this.PlayerAchievementsStatus }.Show();
         }
 
         private void GoToMenu()
@@ -890,7 +894,6 @@ namespace BrariTro.Episode1
 
             this.ActualLevel = LevelConfig.LoadLevel(levelPath, this);
             this.ActualLevel.Initialize();
-            this.Components.Add(this.ActualLevel);
 
             this.LoadAndConfigureCharacter();
             if (2 < scheduler.Workers.Length - 1)
@@ -903,7 +906,7 @@ namespace BrariTro.Episode1
         {
             this.InitializeGame_Begin(levelPath.ToString());
             
-            using (var sr = new StreamReader(File.OpenRead("GA\\population.base64")))
+            using (var sr = new StreamReader(File.OpenRead(Path.Combine("GA", "population.base64"))))
             {
                 GARunner.LoadPopulation(sr); 
             }
@@ -911,6 +914,12 @@ namespace BrariTro.Episode1
             Int32 gamepadID = 0;
 
             IntelligentPlayer.IteratorPositions = 7;
+
+            if (TouchPanel.GetCapabilities().IsConnected || TouchPanel.EnableMouseTouchPoint)
+            {
+                this.touchController = new TouchController(this) { UseArrows = ((Checkbox)this.MM.Displayables["checkBoxTouch"]).IsChecked };
+                this.Components.Add(new TouchGamePadDisplay(this, this.Content, this.touchController));
+            }
 
             for (Int32 i = 0; i < PlayerCount; i++)
             {
@@ -921,7 +930,10 @@ namespace BrariTro.Episode1
                 APlayer player;
                 PlayableCharacter character;
 
-                this.InitializeCharacter(name, chPreset, i, ref gamepadID, out character, out player);
+                if (this.touchController != null)
+                    this.InitializeCharacterWP7(name, chPreset, i, this.touchController, out character, out player);
+                else
+                    this.InitializeCharacter(name, chPreset, i, ref gamepadID, out character, out player);
                 character.Initialize();
 
                 characters.Add(name, character);
@@ -932,6 +944,51 @@ namespace BrariTro.Episode1
             }
 
             this.InitializeGame_End(levelPath.ToString()); 
+        }
+
+        internal void InitializeGame_Network(Object levelPath)
+        {
+            GroupMember[] members;
+            lock (client.SyncRoot)
+            {
+                // own character first, then the others as the Choose player menu lists them
+                members = client.Presence.OrderBy(gm => gm.ID != client.MyID).ToArray();
+            }
+            this.ListPlayerCount.SelectedValue = members.Length.ToString();
+            this.InitializeGame_Begin(levelPath.ToString());
+
+            Int32 gamepadID = 0;
+            for (Int32 i = 0; i < members.Length; i++)
+            {
+                var name = this.PlayerNames[i].Text;
+                var chPreset = this.ListCharacterModels[i].SelectedValue.ModelName;
+
+                APlayer player;
+                PlayableCharacter character;
+
+                if (members[i].ID == client.MyID)
+                {
+                    this.InitializeCharacter(name, chPreset, i, ref gamepadID, out character, out player);
+                    player = new NetMasterPlayer(name, members[i].ID, player, client, character);
+                }
+                else
+                {
+                    character = new PlayableCharacter(this, this.ActualLevel.Config.Respawns[i], name, chPreset);
+                    player = new NetPlayer(name, members[i].ID, new Controller.AI.DummyPlayer(name), client, character);
+                }
+                character.SessionID = members[i].ID;
+                character.Initialize();
+
+                characters.Add(name, character);
+                Components.Add(character);
+
+                players.Add(name, player);
+                character.Actions = new ActionsController(character, player);
+            }
+
+            this.multiplayer = new MultiplayerController(this, client, session);
+            Components.Add(this.multiplayer);
+            this.InitializeGame_End(levelPath.ToString());
         }
 
         private void DisposeAndCleanComponents()
@@ -964,7 +1021,12 @@ namespace BrariTro.Episode1
             else
             {
                 // local player
-                if (GamePad.GetState((PlayerIndex)(gamepadID)).IsConnected)
+                var phones = client.Presence.Where(itm => itm.ID != client.MyID && itm.Name.ToLowerInvariant().Contains("gamepad")).ToArray();
+                if (i < phones.Length)
+                {
+                    player = new RemotePhonePlayer(name, phones[i].ID, client);
+                }
+                else if (GamePad.GetState((PlayerIndex)(gamepadID)).IsConnected)
                 {
                     player = new LocalXboxPlayer(name, gamepadID++);
                 }
@@ -1253,7 +1315,7 @@ namespace BrariTro.Episode1
 
         protected override void LoadContent()
         {
-            this.TargetElapsedTime = TimeSpan.FromMilliseconds(400);
+            this.TargetElapsedTime = TimeSpan.FromMilliseconds(40);
             this.SpriteBatch = new SpriteBatch(this.GraphicsDevice);
             this.loading = Content.Load<Texture2D>(@"menu\loading");
             this.loadingProgressPoint = Content.Load<Texture2D>(@"menu\progressPoint");
@@ -1281,6 +1343,7 @@ namespace BrariTro.Episode1
             MediaPlayer.ActiveSongChanged += new EventHandler<EventArgs>(MediaPlayer_ActiveSongChanged);
 
             this.MM = MenuManager.Load(@"Menu\MenuManager.xml", this, this.GraphicsDevice, this.SpriteBatch, this.Content);
+            this.MM.NavigationFailed += MenuManager_NavigationFailed;
             
             this.MM.Menus["ChoosePlayer"].MenuActivated += MenuChoosePlayer_Activated;
             this.MM["ChoosePlayer"].MenuItemDeactivated += ChoosePlayer_MenuItemDeactivated;

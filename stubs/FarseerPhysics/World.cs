@@ -96,6 +96,8 @@ namespace FarseerPhysics.Dynamics
                     {
                         foreach (Fixture fb in b.Fixtures.ToArray())
                         {
+                            if (!a.Enabled || !b.Enabled)
+                                break;
                             Fixture first = fa, second = fb;
                             if (fa.Shape.ShapeType == ShapeType.Circle && fb.Shape.ShapeType == ShapeType.Polygon)
                             {

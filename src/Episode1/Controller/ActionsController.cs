@@ -509,7 +509,7 @@ namespace BrariTro.Episode1.Controller
             if (Status.Attacking)
             {
                 float progress;
-                if (Status.AttackRightHand)
+                if (!Status.AttackRightHand)
                     progress = AnimationPlayer.GetTakeProgress("Punch");
                 else
                     progress = AnimationPlayer.GetTakeProgress("Double_Punch");
