@@ -1172,7 +1172,7 @@ namespace BrariTro.Episode1
 
         private void ChboxCamera_CheckedChanged(Checkbox chBox)
         {
-            if (chBox.IsChecked)
+            if (chBox.IsChecked && this.ActualLevel != null)
             {
                 this.ActualLevel.Config.ViewConfig = new CameraAndPerspective();
                 this.ActualLevel.Config.ViewConfig.CameraConfig.Position.Z -= this.ActualLevel.Config.ViewConfig.CameraConfig.Position.Z / 20f;

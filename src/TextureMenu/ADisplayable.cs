@@ -64,7 +64,7 @@ namespace BrariTro.TextureMenu
         /// <summary>Enter, gamepad A or a click.</summary>
         internal virtual void Activate(MenuManager manager)
         {
-            Change(1);
+            manager.Change(this, 1);
         }
 
         /// <summary>Called when its menu is left with Back.</summary>

@@ -20,6 +20,9 @@ namespace BrariTro.TextureMenu
     {
         private int appliedIndex;
 
+        /// <summary>Invoked after the selection changes (the game type list reconfigures the new game menu).</summary>
+        public MenuItemAction Action { get; set; }
+
         [XmlElement("Option")]
         public List<string> Options { get; set; } = new List<string>();
 

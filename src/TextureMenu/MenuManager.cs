@@ -224,6 +224,16 @@ namespace BrariTro.TextureMenu
             MediaPlayer.Resume();
         }
 
+        internal void Change(AMenuItem item, int step)
+        {
+            item.Change(step);
+            InlineStringList list = item as InlineStringList;
+            if (list != null && list.Action != null)
+            {
+                Invoke(list.Action);
+            }
+        }
+
         internal void Invoke(MenuItemAction action)
         {
             object target = action.Target == "Game" ? game : this;
@@ -311,10 +321,12 @@ namespace BrariTro.TextureMenu
                     menu.MoveSelection(1);
                     break;
                 case Keys.Left:
-                    item?.Change(-1);
+                    if (item != null)
+                        Change(item, -1);
                     break;
                 case Keys.Right:
-                    item?.Change(1);
+                    if (item != null)
+                        Change(item, 1);
                     break;
                 case Keys.Enter:
                     item?.Activate(this);

@@ -1,0 +1,207 @@
+using System;
+using BrariTro.Controller.AI;
+using BrariTro.Episode1;
+using BrariTro.Episode1.Components;
+using BrariTro.Episode1.Controller;
+using BrariTro.Episode1.Levels;
+using BrariTro.GA;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace BrariTro.Tests
+{
+    public class MatchTests
+    {
+        private static void Place(GameHarness harness, PlayableCharacter fighter, float x)
+        {
+            fighter.CharPhysx.SetPosition(new Vector2(x, -0.5f), 0);
+            harness.Frames(15);
+        }
+
+        [Fact]
+        public void KeyboardFightersPlayWithTheirOwnKeysAndAFallIntoTheFluidKillsAndRespawns()
+        {
+            using (GameHarness harness = new GameHarness())
+            {
+                harness.StartMatch("Arena", "Frag limit", false, false);
+                harness.Frames(30);
+                GameBrariTro game = harness.Game;
+                PlayableCharacter first = game.characters["Player 1"], second = game.characters["Player 2"];
+                Place(harness, first, -0.6f);
+                Place(harness, second, -0.2f);
+
+                harness.Hold(Keys.D);
+                harness.Frames(3);
+                Assert.Equal(-1f, first.Direction);
+                harness.Hold(Keys.K);
+                harness.Frames(3);
+                Assert.Equal(MovementStatus.Duck, second.Actions.Status.Movement);
+                harness.Hold(Keys.P);
+                harness.Frames(3);
+                Assert.True(second.Actions.Status.Blocking);
+                harness.Hold(Keys.I);
+                harness.Frames(2);
+                Assert.Equal(MovementStatus.Jump, second.Actions.Status.Movement);
+                harness.Hold();
+                harness.Frames(30);
+                Place(harness, first, -0.6f);
+                Place(harness, second, -0.2f);
+
+                harness.Hold(Keys.F);
+                harness.Frames(6);
+                harness.Hold();
+                Assert.True(second.Actions.Status.Stunned);
+                Assert.Same(first, second.LastContactWith);
+                Assert.True(second.CharPhysx.Torso.LinearVelocity.X > 0.3f);
+
+                second.CharPhysx.SetPosition(new Vector2(3.5f, -2f), 0);
+                harness.Frames(20);
+                Assert.True(second.Statistics.Dead);
+                Assert.Equal(1, first.Statistics.Kills);
+                Assert.Equal(1, second.Statistics.Deaths);
+                Assert.Equal("1", game.Hud.ScorePlayers[0].Text);
+                harness.Frames(70);
+                Assert.False(second.Statistics.Dead);
+                Assert.True(second.Position.Y > game.ActualLevel.FluidTop);
+            }
+        }
+
+        [Fact]
+        public void AnAiMatchForTheGeneticAlgorithmEndsByItsRuleAndCrownsTheBest()
+        {
+            using (GameHarness harness = new GameHarness())
+            {
+                GameBrariTro game = harness.Game;
+                new IntelligentGame(game).Prepare(game.InitializeGame_Local, "Maps/level1.xml", (int)GameType.Time);
+                game.SwitchToLevel();
+                game.GameManager.RemainingTime = TimeSpan.FromSeconds(4);
+                Vector2 start = game.characters["Player 1"].Position;
+
+                Assert.True(harness.RunUntil(() => game.MM.ActualMenu == "EndGame", 60));
+                Assert.True(game.GameManager.GameOver);
+                Assert.NotEqual(start, game.characters["Player 1"].Position);
+                int best = Math.Max(game.GameManager.Statistics[0].Kills, game.GameManager.Statistics[1].Kills);
+                for (int i = 0; i < 2; i++)
+                {
+                    Assert.Equal(game.GameManager.Statistics[i].Kills == best, game.EndGameMenu.IconsImages[i].Visible);
+                }
+            }
+        }
+
+        [Fact]
+        public void KillsDeathsLivesAndPositionsAreCounted()
+        {
+            using (GameHarness harness = new GameHarness())
+            {
+                harness.StartMatch("Arena", "Frag limit", false, false, false);
+                GameStateManager manager = harness.Game.GameManager;
+                PlayerStats first = manager.Statistics[0], second = manager.Statistics[1], third = manager.Statistics[2];
+                int lives = second.Lives;
+
+                manager.Kill(second, first.Character);
+                manager.Kill(third, first.Character);
+                Assert.Equal(2, first.KillStreak);
+                manager.Kill(first, null);
+                manager.Compare();
+
+                Assert.Equal(2, first.Kills);
+                Assert.Equal(0, first.KillStreak);
+                Assert.Equal(2, first.BestKillStreak);
+                Assert.Equal(1, first.Suicides);
+                Assert.Equal(1, second.Deaths);
+                Assert.Equal(lives - 1, second.Lives);
+                Assert.True(second.Dead);
+                Assert.Equal(1, first.Position);
+                Assert.Equal(2, second.Position);
+                Assert.Equal(2, third.Position);
+            }
+        }
+    
+        [Fact]
+        public void EachGameTypeEndsByItsRuleAndTheScoreScreenBreaksTies()
+        {
+            using (GameHarness harness = new GameHarness())
+            {
+                harness.StartMatch("Arena", "Frag limit", false, false, false);
+                GameBrariTro game = harness.Game;
+                var stats = game.GameManager.Statistics;
+
+                GameStateManager frags = game.GameManager = new GameStateManager(game, GameType.Frags, PositionFactors.Kills, TimeSpan.Zero, 2, 3);
+                stats[0].Kills = 1;
+                frags.TestEnd();
+                Assert.False(frags.GameOver);
+                stats[0].Kills = 2;
+                stats[0].Deaths = 1;
+                stats[1].Kills = 2;
+                frags.TestEnd();
+                Assert.True(frags.GameOver);
+                Assert.Equal("EndGame", game.MM.ActualMenu);
+                Assert.Equal(new[] { false, true, false }, new[] { game.EndGameMenu.IconsImages[0].Visible, game.EndGameMenu.IconsImages[1].Visible, game.EndGameMenu.IconsImages[2].Visible });
+
+                GameStateManager lives = game.GameManager = new GameStateManager(game, GameType.Lives, PositionFactors.Lives, TimeSpan.Zero, 0, 1);
+                lives.Kill(stats[1], null);
+                lives.TestEnd();
+                Assert.False(lives.GameOver);
+                lives.Kill(stats[2], null);
+                lives.TestEnd();
+                Assert.True(lives.GameOver);
+                Assert.True(game.EndGameMenu.IconsImages[0].Visible && !game.EndGameMenu.IconsImages[1].Visible);
+
+                GameStateManager time = game.GameManager = new GameStateManager(game, GameType.Time, PositionFactors.Kills, TimeSpan.FromSeconds(1), 0, 3);
+                time.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(0.5)));
+                Assert.False(time.GameOver);
+                time.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(0.6)));
+                Assert.True(time.GameOver);
+            }
+        }
+
+        [Fact]
+        public void ControlSwitchSwapsUpWithDownAndLeftWithRight()
+        {
+            using (GameHarness harness = new GameHarness())
+            {
+                harness.StartMatch("Arena", "Frag limit", false, false);
+                harness.Frames(30);
+                PlayableCharacter fighter = harness.Game.characters["Player 1"];
+                Place(harness, fighter, -0.6f);
+                fighter.SetPowerUp(PowerUpType.ControlSwitch);
+
+                harness.Hold(Keys.W);
+                harness.Frames(3);
+                Assert.Equal(MovementStatus.Duck, fighter.Actions.Status.Movement);
+                harness.Hold();
+                harness.Frames(5);
+                float x = fighter.Position.X;
+                harness.Hold(Keys.A);
+                harness.Frames(10);
+                Assert.True(fighter.Position.X > x + 0.1f);
+            }
+        }
+
+        [Fact]
+        public void TheFightRuleGoesForAnOpponentWithinItsFightingDistanceOnly()
+        {
+            using (GameHarness harness = new GameHarness())
+            {
+                harness.StartMatch("Arena", "Frag limit", false, true);
+                harness.Frames(30);
+                GameBrariTro game = harness.Game;
+                PlayableCharacter opponent = game.characters["Player 1"], fighter = game.characters["Player 2"];
+                IntelligentPlayer ai = (IntelligentPlayer)game.players["Player 2"];
+                IBehaviourAlterer fight = new FightAlterer(new Dice()).FromGene(new DefaultGene());
+
+                foreach (float side in new[] { 0.4f, -0.4f, 2.5f })
+                {
+                    fighter.CharPhysx.SetPosition(new Vector2(0, -0.5f), 0);
+                    opponent.CharPhysx.SetPosition(new Vector2(side, -0.5f), 0);
+                    harness.Frames(2);
+                    ai.Stop();
+                    fight.Alter(ai, fighter.Position, fighter, game);
+                    Assert.Equal(side > 0 && side < 1, ai.ControllerStateActual[(int)VirtualPad.RIGHT]);
+                    Assert.Equal(side < 0, ai.ControllerStateActual[(int)VirtualPad.LEFT]);
+                }
+            }
+        }
+    }
+}
