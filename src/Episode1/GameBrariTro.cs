@@ -893,7 +893,7 @@ namespace BrariTro.Episode1
             this.InitializeMatrices(this.GraphicsDevice.Viewport.AspectRatio);   
 
             this.ActualLevel = LevelConfig.LoadLevel(levelPath, this);
-            this.ActualLevel.Initialize();
+            this.Components.Add(this.ActualLevel);
 
             this.LoadAndConfigureCharacter();
             if (2 < scheduler.Workers.Length - 1)

@@ -81,7 +81,8 @@ namespace BrariTro.Episode1.Levels
 
             foreach (IGameComponent item in components)
             {
-                item.Initialize();
+                if (item != this)
+                    item.Initialize();
             }
         }
 
