@@ -16,10 +16,44 @@ namespace BrariTro.TextureMenu
         void SettingsApplied();
     }
 
-    public class InlineStringList : AMenuItem, IInlineList
+    /// <summary>
+    /// The selection of an inline list: changed with wrap-around, remembered when applied, restored on Back.
+    /// </summary>
+    public abstract class AInlineList : AMenuItem, IInlineList
     {
         private int appliedIndex;
 
+        [XmlAttribute]
+        public int SelectedIndex { get; set; }
+
+        internal abstract int Count { get; }
+
+        public void SettingsApplied()
+        {
+            appliedIndex = SelectedIndex;
+        }
+
+        internal override void LoadContent(ContentManager content, MenuManager manager)
+        {
+            appliedIndex = SelectedIndex;
+        }
+
+        internal override void Change(int step)
+        {
+            if (Count > 0)
+            {
+                SelectedIndex = (SelectedIndex + step + Count) % Count;
+            }
+        }
+
+        internal override void Restore()
+        {
+            SelectedIndex = appliedIndex;
+        }
+    }
+
+    public class InlineStringList : AInlineList
+    {
         /// <summary>Invoked after the selection changes (the game type list reconfigures the new game menu).</summary>
         public MenuItemAction Action { get; set; }
 
@@ -41,30 +75,9 @@ namespace BrariTro.TextureMenu
             }
         }
 
-        [XmlAttribute]
-        public int SelectedIndex { get; set; }
-
-        public void SettingsApplied()
+        internal override int Count
         {
-            appliedIndex = SelectedIndex;
-        }
-
-        internal override void LoadContent(ContentManager content, MenuManager manager)
-        {
-            appliedIndex = SelectedIndex;
-        }
-
-        internal override void Change(int step)
-        {
-            if (Options.Count > 0)
-            {
-                SelectedIndex = (SelectedIndex + step + Options.Count) % Options.Count;
-            }
-        }
-
-        internal override void Restore()
-        {
-            SelectedIndex = appliedIndex;
+            get { return Options.Count; }
         }
 
         internal override void DrawValue(MenuManager manager, SpriteBatch spriteBatch, Color color, Rectangle area, bool selected)
@@ -79,10 +92,8 @@ namespace BrariTro.TextureMenu
     /// <summary>
     /// Model presets (assigned by the game); draws the selected preset's Preview and its ModelName.
     /// </summary>
-    public class InlineTextureList : AMenuItem, IInlineList
+    public class InlineTextureList : AInlineList
     {
-        private int appliedIndex;
-
         [XmlIgnore]
         public List<ModelPreset> Options { get; set; } = new List<ModelPreset>();
 
@@ -100,30 +111,9 @@ namespace BrariTro.TextureMenu
             }
         }
 
-        [XmlAttribute]
-        public int SelectedIndex { get; set; }
-
-        public void SettingsApplied()
+        internal override int Count
         {
-            appliedIndex = SelectedIndex;
-        }
-
-        internal override void LoadContent(ContentManager content, MenuManager manager)
-        {
-            appliedIndex = SelectedIndex;
-        }
-
-        internal override void Change(int step)
-        {
-            if (Options.Count > 0)
-            {
-                SelectedIndex = (SelectedIndex + step + Options.Count) % Options.Count;
-            }
-        }
-
-        internal override void Restore()
-        {
-            SelectedIndex = appliedIndex;
+            get { return Options.Count; }
         }
 
         internal override void DrawValue(MenuManager manager, SpriteBatch spriteBatch, Color color, Rectangle area, bool selected)
