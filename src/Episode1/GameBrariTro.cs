@@ -917,6 +917,7 @@ namespace BrariTro.Episode1
 
             if (TouchPanel.GetCapabilities().IsConnected || TouchPanel.EnableMouseTouchPoint)
             {
+                this.Components.Add(new MouseTouch.MouseTouchPanel(this));
                 this.touchController = new TouchController(this) { UseArrows = ((Checkbox)this.MM.Displayables["checkBoxTouch"]).IsChecked };
                 this.Components.Add(new TouchGamePadDisplay(this, this.Content, this.touchController));
             }

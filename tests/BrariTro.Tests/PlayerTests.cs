@@ -37,7 +37,7 @@ namespace BrariTro.Tests
         [Fact]
         public void ControlConfigIsSavedAndLoadedByPlayerName()
         {
-            string name = "test player " + Guid.NewGuid().ToString("N");
+            string name = "test player";
             ControlConfig config = new ControlConfig(ControlConfig.DefaultKeySet);
             config.Attack = Keys.Q;
 

@@ -24,6 +24,7 @@ namespace CyviTia.XNA.RemoteController
 
         protected override void Initialize()
         {
+            Components.Add(new MouseTouch.MouseTouchPanel(this));
             TouchController touch = new TouchController(this) { UseArrows = useArrows };
             Components.Add(new TouchGamePadDisplay(this, Content, touch));
             Components.Add(new BrariTro.Episode1.Controller.Net.RemoteController(this, touch, group));

@@ -25,13 +25,13 @@ namespace BrariTro.Episode1.Controller
 
             this.SyncRoot = new object();
             
-            this.client.AddPacketProcessor(ProcessPacket);
             this.playersGamepad = new RemoteGamepad[16];
             for (int i = 0; i < this.playersGamepad.Length; i++)
             {
                 this.playersGamepad[i] = new RemoteGamepad(VirtualGamepadState.Default);
             }
             this.incomingStates = new Queue<QueueItem>();
+            this.client.AddPacketProcessor(ProcessPacket);
         }
 
        
@@ -76,11 +76,13 @@ namespace BrariTro.Episode1.Controller
         {
             QueueItem item;
 
+            spin.Lock();
             while (this.incomingStates.Count > 0)
             {
                 item = incomingStates.Dequeue();
                 UpdateSequence(item.sequence, item.state, item.sender);
             }
+            spin.Unlock();
 
             for (int i = 0; i < this.playersGamepad.Length; i++)
             {
