@@ -254,7 +254,7 @@ namespace BrariTro.Episode1.Controller.Net
 
         bool ProcessControllerStatePacket(IMulticastPacket packet)
         {
-            if (packet.Type == PacketType.DataBroadcast && packet.ContentSize >= 5)
+            if (packet.Type == PacketType.GameState && packet.ContentSize >= 5)
             {
                 NetStats sender;
                 if (!players.TryGetValue(packet.SenderID, out sender))
@@ -318,7 +318,7 @@ namespace BrariTro.Episode1.Controller.Net
                             spinlock.Unlock();
 
                             itm.Arg1 = tempPacket.GetVector(11);
-                            itm.Arg2 = tempPacket.Type == GameStatePacketType.CharacterStateL ? -1 : 1;
+                            itm.Arg2 = tempPacket.Type == GameStatePacketType.CharacterStateL ? 1 : -1;
                             itm.Arg3 = tempPacket.Sequence;
                             itm.Callback = stat.Character.SetState;
                             WorkItemScheduler.Current.ScheduleSynchronized(itm, 0);
@@ -399,6 +399,7 @@ namespace BrariTro.Episode1.Controller.Net
         }
         public void Dispose()
         {
+            client.Presence.CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(Presence_CollectionChanged);
             client.RemovePacketProcessor(ProcessControllerStatePacket);
             client.RemovePacketProcessor(ProcessGameStatePacket);
             workItemPool.Clear();

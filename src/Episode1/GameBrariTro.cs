@@ -952,32 +952,34 @@ namespace BrariTro.Episode1
             GroupMember[] members;
             lock (client.SyncRoot)
             {
-                // own character first, then the others as the Choose player menu lists them
-                members = client.Presence.OrderBy(gm => gm.ID != client.MyID).ToArray();
+                members = client.Presence.ToArray();
             }
+            // the Choose player rows: own first, then the others as the presence lists them
+            GroupMember[] rows = members.OrderBy(gm => gm.ID != client.MyID).ToArray();
+            // every instance adds the characters in the same order, so that their respawns agree
+            members = members.OrderBy(gm => gm.ID).ToArray();
+            var presets = members.Select(gm => this.ListCharacterModels[Array.IndexOf(rows, gm)].SelectedValue.ModelName).ToArray();
             this.ListPlayerCount.SelectedValue = members.Length.ToString();
             this.InitializeGame_Begin(levelPath.ToString());
 
-            Int32 gamepadID = 0;
             for (Int32 i = 0; i < members.Length; i++)
             {
-                var name = this.PlayerNames[i].Text;
-                var chPreset = this.ListCharacterModels[i].SelectedValue.ModelName;
+                var name = members[i].Name;
+                // the HUD and the score screen name the players by these rows
+                this.PlayerNames[i].Text = name;
+                Boolean local = members[i].ID == client.MyID;
 
+                PlayableCharacter character = new PlayableCharacter(this, this.ActualLevel.Config.Respawns[i], name, presets[i], local) { SessionID = members[i].ID };
                 APlayer player;
-                PlayableCharacter character;
-
-                if (members[i].ID == client.MyID)
+                if (local)
                 {
-                    this.InitializeCharacter(name, chPreset, i, ref gamepadID, out character, out player);
-                    player = new NetMasterPlayer(name, members[i].ID, player, client, character);
+                    APlayer localPlayer = GamePad.GetState(PlayerIndex.One).IsConnected ? (APlayer)new LocalXboxPlayer(name, 0) : new LocalKeyboardPlayer(name, 0);
+                    player = new NetMasterPlayer(name, members[i].ID, localPlayer, client, character);
                 }
                 else
                 {
-                    character = new PlayableCharacter(this, this.ActualLevel.Config.Respawns[i], name, chPreset);
                     player = new NetPlayer(name, members[i].ID, new Controller.AI.DummyPlayer(name), client, character);
                 }
-                character.SessionID = members[i].ID;
                 character.Initialize();
 
                 characters.Add(name, character);
