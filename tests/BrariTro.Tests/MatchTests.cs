@@ -45,6 +45,21 @@ namespace BrariTro.Tests
                 Assert.Equal(MovementStatus.Jump, second.Actions.Status.Movement);
                 harness.Hold();
                 harness.Frames(30);
+                harness.Hold(Keys.J);
+                harness.Frames(2);
+                Assert.Equal(1f, second.Direction);
+                Place(harness, first, -0.6f);
+                Place(harness, second, -0.2f);
+
+                harness.Hold(Keys.P);
+                harness.Frames(10);
+                float x = second.Position.X;
+                harness.Hold(Keys.P, Keys.F);
+                harness.Frames(6);
+                Assert.False(second.Actions.Status.Stunned);
+                Assert.True(second.Position.X > x + 0.02f, (second.Position.X - x).ToString());
+                harness.Hold();
+                harness.Frames(30);
                 Place(harness, first, -0.6f);
                 Place(harness, second, -0.2f);
 
