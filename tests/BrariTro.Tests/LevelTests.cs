@@ -53,6 +53,8 @@ namespace BrariTro.Tests
                 {
                     Level level = LevelConfig.LoadLevel(path, harness.Game, false);
                     level.Initialize(new GameComponentCollection());
+                    level.ReloadConfig(harness.Game.Content);
+                    level.UpdateWorld();
                     string saved = Path.GetTempFileName();
                     level.Config.SaveLevel(saved);
                     Level again = LevelConfig.LoadLevel(saved, harness.Game, false);
