@@ -1206,6 +1206,7 @@ namespace BrariTro.Episode1
 
             ((Checkbox)this.MM.Displayables["checkBoxSoundEffects"]).IsChecked = BrariTroSettings.Current.PlaySoundEffects;
             ((Checkbox)this.MM.Displayables["checkBoxTouch"]).IsChecked = BrariTroSettings.Current.ArrowController;
+            ((Checkbox)this.MM.Displayables["checkBoxMusicPlayer"]).IsChecked = BrariTroSettings.Current.StartBackgroundMusic;
             this.ChboxCamera.IsChecked = false;
         }
 
