@@ -952,24 +952,21 @@ namespace BrariTro.Episode1
             GroupMember[] members;
             lock (client.SyncRoot)
             {
-                members = client.Presence.ToArray();
+                // every instance adds the characters in the same order, so that their respawns and looks agree
+                members = client.Presence.OrderBy(gm => gm.ID).ToArray();
             }
-            // the Choose player rows: own first, then the others as the presence lists them
-            GroupMember[] rows = members.OrderBy(gm => gm.ID != client.MyID).ToArray();
-            // every instance adds the characters in the same order, so that their respawns agree
-            members = members.OrderBy(gm => gm.ID).ToArray();
-            var presets = members.Select(gm => this.ListCharacterModels[Array.IndexOf(rows, gm)].SelectedValue.ModelName).ToArray();
             this.ListPlayerCount.SelectedValue = members.Length.ToString();
             this.InitializeGame_Begin(levelPath.ToString());
 
             for (Int32 i = 0; i < members.Length; i++)
             {
                 var name = members[i].Name;
+                var chPreset = this.ListCharacterModels[i].SelectedValue.ModelName;
                 // the HUD and the score screen name the players by these rows
                 this.PlayerNames[i].Text = name;
                 Boolean local = members[i].ID == client.MyID;
 
-                PlayableCharacter character = new PlayableCharacter(this, this.ActualLevel.Config.Respawns[i], name, presets[i], local) { SessionID = members[i].ID };
+                PlayableCharacter character = new PlayableCharacter(this, this.ActualLevel.Config.Respawns[i], name, chPreset, local) { SessionID = members[i].ID };
                 APlayer player;
                 if (local)
                 {

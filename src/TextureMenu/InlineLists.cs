@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using BrariTro.Episode1.Configuration;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace BrariTro.TextureMenu
@@ -21,7 +20,7 @@ namespace BrariTro.TextureMenu
     /// </summary>
     public abstract class AInlineList : AMenuItem, IInlineList
     {
-        private int appliedIndex;
+        private int? appliedIndex;
 
         [XmlAttribute]
         public int SelectedIndex { get; set; }
@@ -29,11 +28,6 @@ namespace BrariTro.TextureMenu
         internal abstract int Count { get; }
 
         public void SettingsApplied()
-        {
-            appliedIndex = SelectedIndex;
-        }
-
-        internal override void LoadContent(ContentManager content, MenuManager manager)
         {
             appliedIndex = SelectedIndex;
         }
@@ -46,9 +40,13 @@ namespace BrariTro.TextureMenu
             }
         }
 
+        /// <summary>Back to the applied value; a list that was never applied keeps its selection.</summary>
         internal override void Restore()
         {
-            SelectedIndex = appliedIndex;
+            if (appliedIndex.HasValue)
+            {
+                SelectedIndex = appliedIndex.Value;
+            }
         }
     }
 
