@@ -16,16 +16,31 @@ namespace BrariTro.TextureMenu
     }
 
     /// <summary>
-    /// The selection of an inline list: changed with wrap-around, remembered when applied, restored on Back.
+    /// The selection of an inline list of options: changed with wrap-around, remembered when applied, restored on Back.
     /// </summary>
-    public abstract class AInlineList : AMenuItem, IInlineList
+    public abstract class AInlineList<T> : AMenuItem, IInlineList
     {
         private int? appliedIndex;
 
         [XmlAttribute]
         public int SelectedIndex { get; set; }
 
-        internal abstract int Count { get; }
+        /// <summary>The selected option; setting a value that is not an option leaves the selection.</summary>
+        [XmlIgnore]
+        public T SelectedValue
+        {
+            get { return Items[SelectedIndex]; }
+            set
+            {
+                int index = Items.IndexOf(value);
+                if (index >= 0)
+                {
+                    SelectedIndex = index;
+                }
+            }
+        }
+
+        internal abstract List<T> Items { get; }
 
         public void SettingsApplied()
         {
@@ -34,9 +49,9 @@ namespace BrariTro.TextureMenu
 
         internal override void Change(int step)
         {
-            if (Count > 0)
+            if (Items.Count > 0)
             {
-                SelectedIndex = (SelectedIndex + step + Count) % Count;
+                SelectedIndex = (SelectedIndex + step + Items.Count) % Items.Count;
             }
         }
 
@@ -50,7 +65,7 @@ namespace BrariTro.TextureMenu
         }
     }
 
-    public class InlineStringList : AInlineList
+    public class InlineStringList : AInlineList<string>
     {
         /// <summary>Invoked after the selection changes (the game type list reconfigures the new game menu).</summary>
         public MenuItemAction Action { get; set; }
@@ -58,24 +73,9 @@ namespace BrariTro.TextureMenu
         [XmlElement("Option")]
         public List<string> Options { get; set; } = new List<string>();
 
-        /// <summary>The selected option; setting a value that is not an option leaves the selection.</summary>
-        [XmlIgnore]
-        public string SelectedValue
+        internal override List<string> Items
         {
-            get { return Options[SelectedIndex]; }
-            set
-            {
-                int index = Options.IndexOf(value);
-                if (index >= 0)
-                {
-                    SelectedIndex = index;
-                }
-            }
-        }
-
-        internal override int Count
-        {
-            get { return Options.Count; }
+            get { return Options; }
         }
 
         internal override void DrawValue(MenuManager manager, SpriteBatch spriteBatch, Color color, Rectangle area, bool selected)
@@ -90,28 +90,14 @@ namespace BrariTro.TextureMenu
     /// <summary>
     /// Model presets (assigned by the game); draws the selected preset's Preview and its ModelName.
     /// </summary>
-    public class InlineTextureList : AInlineList
+    public class InlineTextureList : AInlineList<ModelPreset>
     {
         [XmlIgnore]
         public List<ModelPreset> Options { get; set; } = new List<ModelPreset>();
 
-        [XmlIgnore]
-        public ModelPreset SelectedValue
+        internal override List<ModelPreset> Items
         {
-            get { return Options[SelectedIndex]; }
-            set
-            {
-                int index = Options.IndexOf(value);
-                if (index >= 0)
-                {
-                    SelectedIndex = index;
-                }
-            }
-        }
-
-        internal override int Count
-        {
-            get { return Options.Count; }
+            get { return Options; }
         }
 
         internal override void DrawValue(MenuManager manager, SpriteBatch spriteBatch, Color color, Rectangle area, bool selected)
