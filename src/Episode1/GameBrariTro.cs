@@ -1021,7 +1021,7 @@ namespace BrariTro.Episode1
             else
             {
                 // local player
-                var phones = client.Presence.Where(itm => itm.ID != client.MyID && itm.Name.ToLowerInvariant().Contains("gamepad")).ToArray();
+                var phones = this.RemoteGamepads();
                 if (i < phones.Length)
                 {
                     player = new RemotePhonePlayer(name, phones[i].ID, client);
@@ -1037,6 +1037,14 @@ namespace BrariTro.Episode1
 
                 character = new PlayableCharacter(this, this.ActualLevel.Config.Respawns[i], name, chPreset, i == 0);
             }
+        }
+
+        /// <summary>
+        /// The other members of the group whose name says they are remote gamepads (phones).
+        /// </summary>
+        private GroupMember[] RemoteGamepads()
+        {
+            return client.Presence.Where(itm => itm.ID != client.MyID && itm.Name.ToLowerInvariant().Contains("gamepad")).ToArray();
         }
 
         private void InitializeCharacterWP7(String name, String chPreset, Int32 index, TouchController touchController, out PlayableCharacter character, out APlayer player)
@@ -1647,7 +1655,7 @@ namespace BrariTro.Episode1
             }
 
             Int32 gamepadID = 0;
-            var wp7 = client.Presence.Where(itm => itm.ID != client.MyID && itm.Name.ToLowerInvariant().Contains("gamepad")).ToArray();
+            var wp7 = this.RemoteGamepads();
             Int32 w7c = 0;
             var mp = this.ModelPresets["Controllers"];
             for (int i = 0; i < this.PlayerCount; i++)
