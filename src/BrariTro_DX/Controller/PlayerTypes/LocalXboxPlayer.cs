@@ -36,7 +36,7 @@ namespace BrariTro.Episode1.Controller
             SetState(jump, 0);
             bool duck = ActualState.IsButtonDown(Buttons.DPadDown) || ActualState.IsButtonDown(Buttons.LeftThumbstickDown);
             SetState(duck, 2);
-            bool action = ActualState.IsButtonDown(Buttons.A) || ActualState.IsButtonDown(Buttons.LeftTrigger);
+            bool action = ActualState.IsButtonDown(Buttons.A) || ActualState.IsButtonDown(Buttons.RightTrigger);
             SetState(action, 4);
             bool defence = ActualState.IsButtonDown(Buttons.B) || ActualState.IsButtonDown(Buttons.LeftTrigger);
             SetState(defence, 5);
