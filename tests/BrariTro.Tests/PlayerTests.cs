@@ -66,6 +66,27 @@ namespace BrariTro.Tests
             Assert.Equal(0.05f, read.OverY, 3);
             Assert.Equal(0.5f, read.FightDist2, 3);
             Assert.Equal(0.05f, read.FightDist0, 3);
+            Assert.Equal(gene.bits.Length, read.bits.Length);
+            Assert.Equal(gene.ToString(), read.ToString());
+        }
+
+        [Fact]
+        public void GenesReadFromThePopulationFileCross()
+        {
+            using (var reader = System.IO.File.OpenText(System.IO.Path.Combine(AppContext.BaseDirectory, "GA", "population.base64")))
+            {
+                GARunner.LoadPopulation(reader);
+            }
+            var population = GARunner.FilePopulation;
+            BitGene child1, child2;
+
+            Crossover.Uniform(population[0], population[1], Crossover.crossPoints, out child1, out child2);
+            Assert.Equal(population[0].bits[3], child1.bits[3]);
+            Assert.Equal(population[1].bits[100], child1.bits[100]);
+            Assert.Equal(population[0].bits[110], child1.bits[110]);
+
+            Crossover.Random(population[2], population[3], new Random(3), out child1, out child2);
+            Assert.Equal(population[2].bits.Length, child2.bits.Length);
         }
 
         [Fact]

@@ -152,7 +152,8 @@ namespace BrariTro.GA {
 
         public static BitGene FromBase64String(string line) {
             byte[] bytes = Convert.FromBase64String(line);
-            var result = new BitGene() { bits = new BitArray(bytes) };
+            var result = new BitGene();
+            result.bits = new BitArray(bytes) { Length = result.bits.Length };
             return result;
         }
 
