@@ -1,6 +1,7 @@
 // Stand-in for Farseer Physics (not served by any registry here): the world that steps the bodies.
 // Each step: find touching fixtures (raising OnCollision/OnSeparation), apply gravity, solve joints and
-// contacts with sequential impulses (no bounce, friction from both fixtures), move, push overlaps apart.
+// contacts with sequential impulses (no bounce, friction from both fixtures; each touching pair starts from its
+// last impulses, as Farseer's warm starting does, so that a body at rest stops), move, push overlaps apart.
 using System;
 using System.Collections.Generic;
 using FarseerPhysics.Collision.Shapes;
@@ -47,7 +48,7 @@ namespace FarseerPhysics.Dynamics
                         b.LinearVelocity += Gravity * h;
 
                 foreach (Contact c in solid)
-                    c.NormalImpulse = c.TangentImpulse = 0;
+                    WarmStart(c);
                 for (int i = 0; i < Iterations; i++)
                 {
                     foreach (Joint j in joints)
@@ -201,6 +202,14 @@ namespace FarseerPhysics.Dynamics
             c.Point = a.WorldPoint(localPoint);
             c.Penetration = penetration;
             return true;
+        }
+
+        private static void WarmStart(Contact c)
+        {
+            Body a = c.FixtureA.Body, b = c.FixtureB.Body;
+            Vector2 p = c.Normal * c.NormalImpulse + new Vector2(-c.Normal.Y, c.Normal.X) * c.TangentImpulse;
+            a.ApplyImpulseAt(-p, c.Point - a.Position);
+            b.ApplyImpulseAt(p, c.Point - b.Position);
         }
 
         private static void SolveContact(Contact c)

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using BrariTro.Controller.AI;
 using BrariTro.Episode1;
 using BrariTro.Episode1.Components;
@@ -83,23 +84,25 @@ namespace BrariTro.Tests
         }
 
         [Fact]
-        public void AnAiMatchForTheGeneticAlgorithmEndsByItsRuleAndCrownsTheBest()
+        public void AnAiMatchForTheGeneticAlgorithmOnTheSlopedTowersEndsByItsRuleAndCrownsTheSurvivor()
         {
             using (GameHarness harness = new GameHarness())
             {
                 GameBrariTro game = harness.Game;
-                new IntelligentGame(game).Prepare(game.InitializeGame_Local, "Maps/level1.xml", (int)GameType.Time);
+                game.ListPlayerCount.SelectedValue = "3";
+                new IntelligentGame(game).Prepare(game.InitializeGame_Local, "Maps/level2.xml", (int)GameType.Lives);
                 game.SwitchToLevel();
-                game.GameManager.RemainingTime = TimeSpan.FromSeconds(4);
-                Vector2 start = game.characters["Player 1"].Position;
 
-                Assert.True(harness.RunUntil(() => game.MM.ActualMenu == "EndGame", 60));
+                // fighters left standing on a slanted platform must come to rest for the stagnation rule to move them
+                for (int update = 0; update < 3000 && game.MM.ActualMenu != "EndGame"; update++)
+                    harness.Frame();
+
+                Assert.Equal("EndGame", game.MM.ActualMenu);
                 Assert.True(game.GameManager.GameOver);
-                Assert.NotEqual(start, game.characters["Player 1"].Position);
-                int best = Math.Max(game.GameManager.Statistics[0].Kills, game.GameManager.Statistics[1].Kills);
-                for (int i = 0; i < 2; i++)
+                Assert.Equal(1, game.GameManager.Statistics.Count(s => s.Lives > 0));
+                for (int i = 0; i < 3; i++)
                 {
-                    Assert.Equal(game.GameManager.Statistics[i].Kills == best, game.EndGameMenu.IconsImages[i].Visible);
+                    Assert.Equal(game.GameManager.Statistics[i].Lives > 0, game.EndGameMenu.IconsImages[i].Visible);
                 }
             }
         }
