@@ -58,7 +58,7 @@ namespace BrariTro.Tests
                 NotifyCollectionChangedAction? action = null;
                 a.Presence.CollectionChanged += (s, e) => action = e.Action;
                 b.LeaveGroup();
-                Assert.True(WaitFor(() => a.Presence.Count == 1));
+                Assert.True(WaitFor(() => a.Presence.Count == 1 && action != null));
                 Assert.Equal(NotifyCollectionChangedAction.Remove, action);
                 Assert.Null(a.GetMemberLocked(id));
                 Assert.False(b.InClub);
