@@ -50,7 +50,7 @@ namespace BrariTro.Controller.AI
             else
             {
                 player.ResetVertical();
-                duckCycles = 1;
+                duckCycles += 2; // one cycle more without a duck, once the count down below has run
             }
             duckCycles--;
             if(duckCycles == 0)

@@ -184,7 +184,7 @@ namespace BrariTro.Controller.AI
         {
             get
             {
-                return (last[1] == actual[3] || last[3] == actual[1]);
+                return (last[1] && actual[3]) || (last[3] && actual[1]);
             }
         }
     }

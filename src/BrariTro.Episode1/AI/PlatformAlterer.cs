@@ -115,7 +115,7 @@ namespace BrariTro.Controller.AI
                 if (current.Left.Y > e.Left.Y && current.Right.X > e.Right.X)//no other plat under right end
                 {
 
-                    if (current.Right.X > e.Left.X - fallDistXmax)
+                    if (current.Right.X < e.Left.X + fallDistXmax)
                         return true;
                 }
             }

@@ -23,8 +23,8 @@ namespace BrariTro.Episode1.Controller.AI
 
         public Int32 GetInt32(int min, int max)
         {
-            int res = GetInt32() + min;
-            return res % (max + 1);
+            int res = GetInt32(max - min + 1);
+            return res + min;
         }
 
         public Int32 GetInt32(int max)

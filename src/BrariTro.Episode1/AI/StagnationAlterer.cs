@@ -50,6 +50,8 @@ namespace BrariTro.Controller.AI
 
                 }
             }
+            else
+                stagnation = 0;
             return true;
         }
 

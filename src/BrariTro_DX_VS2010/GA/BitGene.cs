@@ -19,7 +19,7 @@ namespace BrariTro.GA {
         #region Поиск пути
 
         public float MaxXdist { get => SingleValue(0, 3, 0f, 0.056f); set => SetSingleValue(value, 0, 3, 0f, 0.056f); }
-        public float MaxYdist { get => SingleValue(0, 3, 0f, 0.056f); set => SetSingleValue(value, 0, 3, 0f, 0.056f); }
+        public float MaxYdist { get => SingleValue(3, 3, 0f, 0.056f); set => SetSingleValue(value, 3, 3, 0f, 0.056f); }
         public float OverY { get => SingleValue(6, 3, 0.025f, 0.025f); set { SetSingleValue(value, 6, 3, 0.025f, 0.025f); } }
 
         #endregion
@@ -92,8 +92,8 @@ namespace BrariTro.GA {
             set { SetIntegerValue((ushort)value, 46, 5, 16, 8); }
         }
         public int SwarmRedirection {
-            get => IntegerValue(42, 4, 8, 8);
-            set { SetIntegerValue((ushort)value, 42, 4, 8, 8); }
+            get => IntegerValue(51, 3, 8, 8);
+            set { SetIntegerValue((ushort)value, 51, 3, 8, 8); }
         }
 
         #endregion
@@ -146,6 +146,7 @@ namespace BrariTro.GA {
         private void SetSingleValue(float value, ushort pos, ushort length, float minimum, float step) { ushort val = (ushort)Math.Round((value - minimum) / step); SetIntegerValue(val, pos, length); }
         private void SetIntegerValue(ushort value, ushort pos, ushort length, ushort minimum, ushort step) { ushort val = (ushort)((value - minimum) / step); SetIntegerValue(val, pos, length); }
         private void SetIntegerValue(ushort value, ushort pos, ushort length) {
+            value = (ushort)Math.Min(value, (1 << length) - 1); // the field's largest step, not its low bits
             BitArray def = new BitArray(BitConverter.GetBytes(value));
             for (int i = 0; i < length; i++) { bits.Set(i + pos, def.Get(i)); }
         }

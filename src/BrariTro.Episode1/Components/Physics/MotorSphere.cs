@@ -33,7 +33,7 @@ namespace BrariTro.Episode1.Components.Physics
             MotorWheel.Position = Character.CharPhysx.GetPosition() + this.Offset;
             MotorWheel.UserData = Character;
 
-            Fix = FarseerPhysics.Factories.FixtureFactory.AttachCircle(R, Density, MotorWheel, Vector2.Zero);
+            Fix = FarseerPhysics.Factories.FixtureFactory.AttachCircle(this.R, Density, MotorWheel, Vector2.Zero);
             Fix.Friction = 0.9f;
             Fix.OnCollision += MotorSphereOnCollision;
             Fix.OnSeparation += MotorSphereOnSeparation;
@@ -46,7 +46,7 @@ namespace BrariTro.Episode1.Components.Physics
 
             this.Character.game.PhysicsWorld.AddJoint(Motor);
 
-            World = Matrix.CreateScale(this.R*2) * Matrix.CreateTranslation(Offset.X, Offset.Y, 0);
+            World = Matrix.CreateScale(this.R*2) * Matrix.CreateTranslation(this.Offset.X, this.Offset.Y, 0);
         }
 
 

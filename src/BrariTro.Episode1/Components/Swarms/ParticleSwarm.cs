@@ -130,6 +130,8 @@ namespace BrariTro.Episode1.Components.Swarms
             rnd = new Random();
 
             best = current;
+            start = current;
+            bestFitness = 0;
             history.Clear();
 
             foreach (var e in elements)

@@ -68,7 +68,7 @@ namespace BrariTro.Episode1.Components.Physics
 
         public void Duck()
         {
-            Motor.Offset = new Vector2(0.0f, -0.11f);
+            Motor.Offset = new Vector2(0.0f, -0.11f) * Scale;
             Motor.Motor.LocalAnchorB = Motor.Offset;
             Motor.World = Matrix.CreateScale(Motor.R*2) * Matrix.CreateTranslation(Motor.Offset.X, Motor.Offset.Y, 0.0f);
 
@@ -78,7 +78,7 @@ namespace BrariTro.Episode1.Components.Physics
 
         public void StandUp()
         {
-            Motor.Offset = new Vector2(0.0f, -0.3f);
+            Motor.Offset = new Vector2(0.0f, -0.3f) * Scale;
             Motor.Motor.LocalAnchorB = Motor.Offset;
             Motor.World = Matrix.CreateScale(Motor.R * 2) * Matrix.CreateTranslation(Motor.Offset.X, Motor.Offset.Y, 0.0f);
 

@@ -47,7 +47,7 @@ namespace FoodWar.Episode1.Components
         public override void Update(GameTime gameTime)
         {
             position = new Vector3(body.Position.X, body.Position.Y, 0);
-            worldMatrix = Matrix.CreateRotationZ(body.Rotation) * Matrix.CreateTranslation(position)* Matrix.CreateScale(scale);
+            worldMatrix = Matrix.CreateScale(scale) * Matrix.CreateRotationZ(body.Rotation) * Matrix.CreateTranslation(position);
             
             base.Update(gameTime);
         }
