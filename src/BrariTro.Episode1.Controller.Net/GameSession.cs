@@ -79,7 +79,7 @@ namespace BrariTro.Episode1.Controller.Net
                 WorkItemScheduler.Current.Schedule(new WorkItem1<bool>()
                 {
                     Callback = FireDownloadSuccess,
-                    Arg1 = true
+                    Arg1 = requests.All(itm => GameInfo.ContainsKey(itm))
                 }, 0);
             }
         }

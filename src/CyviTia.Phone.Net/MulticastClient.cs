@@ -216,7 +216,20 @@ namespace CyviTia.Phone.Net
 
         private void FindID(Socket s, IPEndPoint myEndPoint)
         {
-            s.SendTo(new RawPacket(PacketType.PresenceRequest, 0, RawPacket.HeaderLength).Data, groupEndPoint);
+            try
+            {
+                s.SendTo(new RawPacket(PacketType.PresenceRequest, 0, RawPacket.HeaderLength).Data, groupEndPoint);
+            }
+            catch (SocketException)
+            {
+                // the group was left while the search started
+                return;
+            }
+            catch (ObjectDisposedException)
+            {
+                // the group was left before the search started
+                return;
+            }
             Thread.Sleep(JoinWait);
             lock (SyncRoot)
             {
@@ -321,9 +334,10 @@ namespace CyviTia.Phone.Net
 
         private void RunPingTest()
         {
+            List<PingReply> replies = new List<PingReply>();
             lock (pingLock)
             {
-                pingReplies = new List<PingReply>();
+                pingReplies = replies;
             }
             for (int sequence = 0; sequence < PingCount; sequence++)
             {
@@ -335,11 +349,10 @@ namespace CyviTia.Phone.Net
                 Thread.Sleep(100);
             }
             Thread.Sleep(500);
-            List<PingReply> replies;
             lock (pingLock)
             {
-                replies = pingReplies;
-                pingReplies = null;
+                if (pingReplies == replies)
+                    pingReplies = null;
             }
             using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
             using (StreamWriter log = new StreamWriter(store.CreateFile("pingtest.log")))

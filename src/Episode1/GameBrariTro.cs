@@ -949,11 +949,13 @@ namespace BrariTro.Episode1
 
         internal void InitializeGame_Network(Object levelPath)
         {
-            GroupMember[] members;
+            GroupMember[] members, rows;
             lock (client.SyncRoot)
             {
-                // every instance adds the characters in the same order, so that their respawns and looks agree
+                // every instance adds the characters in the same order, so that their respawns agree
                 members = client.Presence.OrderBy(gm => gm.ID).ToArray();
+                // the Choose player rows: own first, then the others as the presence lists them
+                rows = client.Presence.OrderBy(gm => gm.ID != client.MyID).ToArray();
             }
             this.ListPlayerCount.SelectedValue = members.Length.ToString();
             this.InitializeGame_Begin(levelPath.ToString());
@@ -961,7 +963,7 @@ namespace BrariTro.Episode1
             for (Int32 i = 0; i < members.Length; i++)
             {
                 var name = members[i].Name;
-                var chPreset = this.ListCharacterModels[i].SelectedValue.ModelName;
+                var chPreset = this.ListCharacterModels[Array.IndexOf(rows, members[i])].SelectedValue.ModelName;
                 // the HUD and the score screen name the players by these rows
                 this.PlayerNames[i].Text = name;
                 Boolean local = members[i].ID == client.MyID;
@@ -1022,9 +1024,10 @@ namespace BrariTro.Episode1
             {
                 // local player
                 var phones = this.RemoteGamepads();
-                if (i < phones.Length)
+                Int32 phone = this.players.Values.OfType<RemotePhonePlayer>().Count();
+                if (phone < phones.Length)
                 {
-                    player = new RemotePhonePlayer(name, phones[i].ID, client);
+                    player = new RemotePhonePlayer(name, phones[phone].ID, client);
                 }
                 else if (GamePad.GetState((PlayerIndex)(gamepadID)).IsConnected)
                 {
@@ -1218,7 +1221,7 @@ namespace BrariTro.Episode1
         private String LoadScreenResolution()
         {
             Int32 desiredWidth = BrariTroSettings.Current.PrefferedWidth >= 800 ? BrariTroSettings.Current.PrefferedWidth : this.GraphicsDevice.Viewport.Width;
-            Int32 desiredHeight = BrariTroSettings.Current.PrefferedWidth >= 480 ? BrariTroSettings.Current.PrefferedHeight : this.GraphicsDevice.Viewport.Height;
+            Int32 desiredHeight = BrariTroSettings.Current.PrefferedHeight >= 480 ? BrariTroSettings.Current.PrefferedHeight : this.GraphicsDevice.Viewport.Height;
             return String.Format("{0}x{1}", desiredWidth, desiredHeight);
         }
 

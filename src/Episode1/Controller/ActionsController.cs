@@ -147,6 +147,7 @@ namespace BrariTro.Episode1.Controller
                     if (Status.Moving)
                     {
                         Status.Movement = MovementStatus.Slow;
+                        AnimationPlayer.StopTake("Run");
                         AnimationPlayer.StartTake("Walk");
                     }
                 }

@@ -37,11 +37,11 @@ namespace BrariTro.Episode1.Primitives3D
                 for (int j = 0; j < horizontalSegments; j++)
                 {
                     indices.Add((short)(i * stride + j));
-                    indices.Add((short)((i + 1) * stride + j));
-                    indices.Add((short)(i * stride + j + 1));
                     indices.Add((short)(i * stride + j + 1));
                     indices.Add((short)((i + 1) * stride + j));
+                    indices.Add((short)(i * stride + j + 1));
                     indices.Add((short)((i + 1) * stride + j + 1));
+                    indices.Add((short)((i + 1) * stride + j));
                 }
             }
 

@@ -56,7 +56,13 @@ namespace ExternalClasses.Sounds
 
         public void PlaySoundEffect(string name, Vector2 position)
         {
-            Playing.RemoveAll(instance => instance.State == SoundState.Stopped);
+            Playing.RemoveAll(instance =>
+            {
+                if (instance.State != SoundState.Stopped)
+                    return false;
+                instance.Dispose();
+                return true;
+            });
             if (Muted)
             {
                 return;

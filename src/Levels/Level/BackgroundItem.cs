@@ -69,7 +69,7 @@ namespace BrariTro.Episode1.Levels
                 {
                     foreach (BasicEffect effect in mesh.Effects)
                     {
-                        effect.Alpha = 1.0f;
+                        effect.Alpha = Config.Alpha;
                         effect.LightingEnabled = true;
                         if (Config.NotTextured)
                         {

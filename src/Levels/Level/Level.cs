@@ -183,7 +183,9 @@ namespace BrariTro.Episode1.Levels
         {
             base.Dispose(disposing);
             components.Remove(BackgroundModel);
+            BackgroundModel.Dispose();
             components.Remove(Fluid);
+            Fluid.Dispose();
             PlatformModels.ForEach(pt =>
             {                
                 components.Remove(pt);

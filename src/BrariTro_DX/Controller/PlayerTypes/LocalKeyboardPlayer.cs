@@ -69,7 +69,7 @@ namespace BrariTro.Episode1.Controller
         public override void Dispose()
         {
             //config speichern
-            config.Save(Name);
+            config.Save(String.Format("Defaults\\Player {0}", id + 1));
         }
     }
 }

@@ -502,12 +502,15 @@ namespace BrariTro.Episode1.Components
 
         internal void SetState(Vector2 position, int seq)
         {
-            if (Vector2.Distance(position, Position) > 0.5)
+            if (seq > lastSequence)
             {
-                CharPhysx.SetPosition(ref position);
-                this.Position = position;
+                this.lastSequence = seq;
+                if (Vector2.Distance(position, Position) > 0.5)
+                {
+                    CharPhysx.SetPosition(ref position);
+                    this.Position = position;
+                }
             }
-            
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
@@ -77,6 +78,15 @@ namespace BrariTro.Episode1.Levels
 
             foreach (ModelMesh mesh in Water.Meshes)
             {
+                foreach (BasicEffect beffect in mesh.Effects)
+                {
+                    beffect.World = World;
+                    beffect.View = Game.ViewMatrix;
+                    beffect.Projection = Game.ProjectionMatrix;
+                    beffect.TextureEnabled = Textures.Count > 0;
+                    if (beffect.TextureEnabled)
+                        beffect.Texture = Textures[TextureIndex];
+                }
                 mesh.Draw();
             }
 
@@ -98,6 +108,7 @@ namespace BrariTro.Episode1.Levels
                 Water = content.Load<Model>(Config.WaterPath);
             else
                 return;
+            Textures = Config.TexturePaths.Select(t => content.Load<Texture2D>(t.Path)).ToList();
             World = Matrix.CreateRotationY(MathHelper.ToRadians(90f)) * Matrix.CreateRotationX(MathHelper.ToRadians(180f)) * Matrix.CreateScale(10f) * Matrix.CreateTranslation(Config.Position);
         }
     }

@@ -271,8 +271,8 @@ namespace BrariTro.Episode1.Components
             {
                 killedBy.Statistics.Kills++;
                 killedBy.Statistics.KillStreak++;
-                stats.FirePropertyChanged("Kills");
-                stats.FirePropertyChanged("Streak");
+                killedBy.Statistics.FirePropertyChanged("Kills");
+                killedBy.Statistics.FirePropertyChanged("Streak");
                 CheckKillStreak(killedBy.Statistics);
             }
             else
@@ -410,7 +410,7 @@ namespace BrariTro.Episode1.Components
                     if (Statistics[i].Eliminated) vivos--;
                 }
 
-                if (vivos == 1)
+                if (vivos <= 1)
                 {
                     GameOver = true;
                     game.EndGame();

@@ -117,6 +117,7 @@ namespace BrariTro.Episode1.Components
                     }
                 }
             }
+            base.Initialize();
         }
 
 
