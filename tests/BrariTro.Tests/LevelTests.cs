@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -7,6 +8,7 @@ using BrariTro.Episode1.Components;
 using BrariTro.Episode1.Levels;
 using BrariTro.Util;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
 namespace BrariTro.Tests
@@ -37,6 +39,11 @@ namespace BrariTro.Tests
                     Assert.Equal(file.Element("PowerUpConfigs").Elements().Count(), level.PowerupItems.Count);
                     Assert.NotNull(level.BackgroundModel.Texture);
                     Assert.NotNull(level.Fluid.Water);
+                    // the fluid is drawn in the level's view and switches its textures
+                    BasicEffect water = (BasicEffect)level.Fluid.Water.Meshes[0].Effects[0];
+                    HashSet<Texture> seen = new HashSet<Texture>();
+                    Assert.True(harness.RunUntil(() => seen.Add(water.Texture) && seen.Count == 2, 5));
+                    Assert.Equal(harness.Game.ViewMatrix, water.View);
 
                     harness.Game.LeaveGame();
                 }

@@ -166,6 +166,16 @@ namespace BrariTro.Tests
                 Assert.True(lives.GameOver);
                 Assert.True(game.EndGameMenu.IconsImages[0].Visible && !game.EndGameMenu.IconsImages[1].Visible);
 
+                // the last two lose their last lives in the same frame
+                stats.ForEach(s => s.Eliminated = false);
+                GameStateManager both = game.GameManager = new GameStateManager(game, GameType.Lives, PositionFactors.Lives, TimeSpan.Zero, 0, 1);
+                both.Kill(stats[2], null);
+                both.TestEnd();
+                both.Kill(stats[0], null);
+                both.Kill(stats[1], null);
+                both.TestEnd();
+                Assert.True(both.GameOver);
+
                 GameStateManager time = game.GameManager = new GameStateManager(game, GameType.Time, PositionFactors.Kills, TimeSpan.FromSeconds(1), 0, 3);
                 time.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(0.5)));
                 Assert.False(time.GameOver);
@@ -175,7 +185,7 @@ namespace BrariTro.Tests
         }
 
         [Fact]
-        public void ControlSwitchSwapsUpWithDownAndLeftWithRight()
+        public void ControlSwitchSwapsUpWithDownAndLeftWithRightAndSlowSpeedWalks()
         {
             using (GameHarness harness = new GameHarness())
             {
@@ -194,11 +204,17 @@ namespace BrariTro.Tests
                 harness.Hold(Keys.A);
                 harness.Frames(10);
                 Assert.True(fighter.Position.X > x + 0.1f);
+                Assert.True(fighter.AnimPlayer.IsTakeRunning("Run"));
+
+                fighter.SetPowerUp(PowerUpType.SlowSpeed);
+                harness.Frames(2);
+                Assert.True(fighter.AnimPlayer.IsTakeRunning("Walk"));
+                Assert.False(fighter.AnimPlayer.IsTakeRunning("Run"));
             }
         }
 
         [Fact]
-        public void TheFightRuleGoesForAnOpponentWithinItsFightingDistanceOnly()
+        public void TheFightRuleGoesForAnOpponentWithinItsFightingDistanceOnlyAndDucksThere()
         {
             using (GameHarness harness = new GameHarness())
             {
@@ -218,6 +234,43 @@ namespace BrariTro.Tests
                     fight.Alter(ai, fighter.Position, fighter, game);
                     Assert.Equal(side > 0 && side < 1, ai.ControllerStateActual[(int)VirtualPad.RIGHT]);
                     Assert.Equal(side < 0, ai.ControllerStateActual[(int)VirtualPad.LEFT]);
+                }
+
+                ai.Stop();
+                Assert.False(ai.TurningBack);
+                opponent.CharPhysx.SetPosition(new Vector2(0.4f, -0.5f), 0);
+                harness.Frames(2);
+                bool ducked = false;
+                for (int i = 0; i < 60 && !ducked; i++)
+                {
+                    fight.Alter(ai, fighter.Position, fighter, game);
+                    ducked = ai.ControllerStateActual[(int)VirtualPad.DUCK];
+                }
+                Assert.True(ducked);
+            }
+        }
+
+        [Fact]
+        public void ThePlatformRuleTurnsAtARightEdgeWithNoLowerPlatformInReach()
+        {
+            using (GameHarness harness = new GameHarness())
+            {
+                harness.StartMatch("Arena", "Frag limit", false, true);
+                GameBrariTro game = harness.Game;
+                PlayableCharacter fighter = game.characters["Player 2"];
+                IntelligentPlayer ai = (IntelligentPlayer)game.players["Player 2"];
+                BitGene gene = new DefaultGene();
+                gene.ChanceToFallDown = 0.8f;
+                IBehaviourAlterer platform = new PlatformAlterer(new Dice()).FromGene(gene);
+                fighter.CharPhysx.SetPosition(new Vector2(3.6f, 1.2f), 0);
+                Assert.True(harness.RunUntil(() => fighter.Platform != null && fighter.Platform.Config.Name == "right", 5));
+
+                // the ground, the only lower platform, ends far left of the right platform's right end
+                for (int i = 0; i < 20; i++)
+                {
+                    ai.GoRight();
+                    platform.Alter(ai, fighter.Platform.edge.Right, fighter, game);
+                    Assert.True(ai.ControllerStateActual[(int)VirtualPad.LEFT]);
                 }
             }
         }

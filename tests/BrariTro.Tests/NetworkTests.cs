@@ -3,7 +3,11 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Diagnostics;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Reflection;
 using System.Threading;
+using BrariTro.Episode1;
 using BrariTro.Episode1.Components;
 using BrariTro.Episode1.Controller.Net;
 using BrariTro.Episode1.Utils;
@@ -62,6 +66,46 @@ namespace BrariTro.Tests
                 Assert.Equal(NotifyCollectionChangedAction.Remove, action);
                 Assert.Null(a.GetMemberLocked(id));
                 Assert.False(b.InClub);
+            });
+        }
+
+        [Fact]
+        public void LeavingRightAfterJoiningStopsTheIdSearchQuietly()
+        {
+            using (Game game = new TestGame())
+            {
+                MulticastClient client = new MulticastClient(game) { ClientName = "A" };
+                for (int i = 0; i < 20; i++)
+                {
+                    client.JoinGroup("224.64.33.7", Port);
+                    client.LeaveGroup();
+                }
+                Thread.Sleep(500);
+                client.JoinGroup("224.64.33.7", Port);
+                Assert.True(WaitFor(() => client.InClub));
+                client.LeaveGroup();
+            }
+        }
+
+        [Fact]
+        public void APingTestStartedWhileAnotherRunsWritesItsLog()
+        {
+            WithPair("224.64.33.8", (a, b) =>
+            {
+                using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+                {
+                    if (store.FileExists("pingtest.log"))
+                        store.DeleteFile("pingtest.log");
+                    b.AddPacketProcessor(b.ProcessPing);
+                    a.PingTest();
+                    Thread.Sleep(300);
+                    a.PingTest();
+                    Thread.Sleep(2500);
+                    using (StreamReader log = new StreamReader(store.OpenFile("pingtest.log", FileMode.Open)))
+                    {
+                        Assert.Contains("member " + b.MyID + ": ", log.ReadToEnd());
+                    }
+                }
             });
         }
 
@@ -177,6 +221,41 @@ namespace BrariTro.Tests
                 {
                     master.Close();
                     slave.Close();
+                }
+            }
+        }
+
+        [Fact]
+        public void ANetworkMatchGivesEachMemberTheCharacterOfItsChoosePlayerRow()
+        {
+            using (GameHarness harness = new GameHarness())
+            {
+                GameBrariTro game = harness.Game;
+                MulticastClient own = (MulticastClient)typeof(GameBrariTro).GetField("client", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game);
+                MulticastClient other = new MulticastClient(game) { ClientName = "Other" };
+                try
+                {
+                    // the other member joins first and takes the lowest ID
+                    other.JoinGroup("224.64.33.9", Port);
+                    Assert.True(WaitFor(() => other.InClub));
+                    own.ClientName = "Me";
+                    own.JoinGroup("224.64.33.9", Port);
+                    Assert.True(WaitFor(() => own.InClub && own.Presence.Count == 2));
+                    game.ListPlayerCount.SelectedValue = "2";
+                    game.InitializeControllerMenu_Network();
+                    Assert.Equal("Other", game.PlayerNames[1].Text);
+                    game.ListCharacterModels[0].SelectedIndex = 2;
+                    game.ListCharacterModels[1].SelectedIndex = 3;
+
+                    game.InitializeGame_Network("Maps/level1.xml");
+
+                    Assert.Equal(game.ListCharacterModels[0].SelectedValue.ModelName, game.characters["Me"].preset.ModelName);
+                    Assert.Equal(game.ListCharacterModels[1].SelectedValue.ModelName, game.characters["Other"].preset.ModelName);
+                }
+                finally
+                {
+                    other.LeaveGroup();
+                    own.LeaveGroup();
                 }
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using System.IO.IsolatedStorage;
 using BrariTro.Episode1.Controller;
 using BrariTro.GA;
 using Microsoft.Xna.Framework.Input;
@@ -45,6 +46,20 @@ namespace BrariTro.Tests
 
             Assert.Equal(config, ControlConfig.Load(name));
         }
+
+        [Fact]
+        public void AKeyboardPlayerSavesItsKeysWhereItLoadsThem()
+        {
+            using (IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForDomain())
+            {
+                if (storage.FileExists("Defaults\\Player 4.controls"))
+                    storage.DeleteFile("Defaults\\Player 4.controls");
+            }
+
+            new LocalKeyboardPlayer("Bob", 3).Dispose();
+
+            Assert.Equal(new ControlConfig(ControlConfig.DefaultKeySet), ControlConfig.Load("Defaults\\Player 4"));
+        }
     }
 
     public class GeneTests
@@ -68,6 +83,21 @@ namespace BrariTro.Tests
             Assert.Equal(0.05f, read.FightDist0, 3);
             Assert.Equal(gene.bits.Length, read.bits.Length);
             Assert.Equal(gene.ToString(), read.ToString());
+        }
+
+        [Fact]
+        public void EachGeneFieldKeepsItsOwnBitsAndAValueBeyondItsWidthTakesItsLargestStep()
+        {
+            BitGene gene = new DefaultGene();
+            gene.SwarmElemCount = 64;
+            gene.SwarmRedirection = 24;
+
+            Assert.Equal(0.28f, gene.MaxXdist, 3);
+            Assert.Equal(0.392f, gene.MaxYdist, 3);
+            Assert.Equal(64, gene.SwarmElemCount);
+            Assert.Equal(24, gene.SwarmRedirection);
+            Assert.Equal(0.86f, gene.PlatformChance0, 3);
+            Assert.Equal(0.45f, gene.SideJumpDist2, 3);
         }
 
         [Fact]
