@@ -34,7 +34,7 @@ namespace BrariTro.Controller.AI
                     var swarm = new ParticleSwarm(game, charPos, game.ActualLevel.Edges, game.characters.Values.Where(ch => ch.Name != character.Name).ToList());
                     Vector2 position;
                     if (gen != null)
-                        swarm.ImpoertGen(gen);
+                        swarm.ImportGen(gen);
 
                     bool ldir = dice.Throw(chanceToGoLeft);
                     if (swarm.FindTarget(charPos, out position))

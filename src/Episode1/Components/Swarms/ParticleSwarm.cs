@@ -44,7 +44,7 @@ namespace BrariTro.Episode1.Components.Swarms
             ResetElements();
         }
 
-        public void ImpoertGen(BitGene gen)
+        public void ImportGen(BitGene gen)
         {
             maxDistance = gen.SwarmMaxDist;
             elementsCount = gen.SwarmElemCount;
