@@ -53,8 +53,8 @@ namespace BrariTro.Controller.AI
             if (game.ActualLevel.Edges.NearestOver(charPos, ref pe))
             {
                 float deltaY = charPos.YdeltaAbs(pe.Left);
-                float minXdelat = Math.Min(charPos.XdeltaAbs(pe.Left), charPos.XdeltaAbs(pe.Right));
-                if (minXdelat <= maxXDist && maxYDist >= deltaY)
+                float minXDelta = Math.Min(charPos.XdeltaAbs(pe.Left), charPos.XdeltaAbs(pe.Right));
+                if (minXDelta <= maxXDist && maxYDist >= deltaY)
                 {
                     inTheAir = 30;
                     target = pe;

@@ -14,7 +14,7 @@ namespace BrariTro.Controller.AI
         private Dice dice;
         private BitGene gen;
 
-        private int stagnationTreshold = 10;
+        private int stagnationThreshold = 10;
         private float chanceToGoLeft = 0.5f;
         
 
@@ -28,7 +28,7 @@ namespace BrariTro.Controller.AI
             {
                 stagnation++;
 
-                if (stagnation > stagnationTreshold)
+                if (stagnation > stagnationThreshold)
                 {
                     //immobilises user - call a swarm to its aid!
                     var swarm = new ParticleSwarm(game, charPos, game.ActualLevel.Edges, game.characters.Values.Where(ch => ch.Name != character.Name).ToList());
