@@ -112,11 +112,11 @@ namespace BrariTro.Controller.AI
             foreach (PlayableCharacter pc in characters)
             {                        
                 var  ydist = Math.Abs(pc.Position.Y - pos.Y);
-                var a = Vector2.Distance(pc.Position, pos);
-                if (a < dist && ydist <= maxYdist)
+                var distance = Vector2.Distance(pc.Position, pos);
+                if (distance < dist && ydist <= maxYdist)
                 {
                     found = pc;
-                    dist = a;
+                    dist = distance;
                 }
             }
             return dist != float.PositiveInfinity;

@@ -76,10 +76,10 @@ namespace BrariTro.Controller.AI
                 PlatformEdge pe = e;
                 if (pe.Left.X > charPos.X || pe.Right.X < charPos.X) //skip over and under edge
                 {
-                    var a = pe.Distance(charPos);
-                    if (a < min && a <= jumpDistances[2])
+                    var distance = pe.Distance(charPos);
+                    if (distance < min && distance <= jumpDistances[2])
                     {
-                        min = a;
+                        min = distance;
                         ed = pe;
                     }                  
                 }
