@@ -94,9 +94,8 @@ namespace BrariTro.Controller.AI
 
         private bool CanFallDownLeft(IEnumerable<PlatformEdge> edges, PlatformEdge current)
         {
-            foreach (var edge in edges)
+            foreach (var e in edges)
             {
-                var e = edge;
                 if (current.Left.Y > e.Left.Y && current.Left.X < e.Left.X)//no other plat under left end
                 {
 
@@ -109,9 +108,8 @@ namespace BrariTro.Controller.AI
 
         private bool CanFallDownRight(IEnumerable<PlatformEdge> edges, PlatformEdge current)
         {
-            foreach (var edge in edges)
+            foreach (var e in edges)
             {
-                var e = edge;
                 if (current.Left.Y > e.Left.Y && current.Right.X > e.Right.X)//no other plat under right end
                 {
 

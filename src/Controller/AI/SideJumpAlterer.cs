@@ -71,9 +71,8 @@ namespace BrariTro.Controller.AI
         private bool Filter(IEnumerable<PlatformEdge> edges, Vector2 charPos, PlatformEdge current, ref PlatformEdge ed, ref float min)
         {
             min = float.PositiveInfinity;
-            foreach (PlatformEdge e in edges)
+            foreach (PlatformEdge pe in edges)
             {
-                PlatformEdge pe = e;
                 if (pe.Left.X > charPos.X || pe.Right.X < charPos.X) //skip over and under edge
                 {
                     var distance = pe.Distance(charPos);

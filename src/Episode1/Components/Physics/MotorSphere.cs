@@ -96,9 +96,8 @@ namespace BrariTro.Episode1.Components.Physics
         public void MotorSphereOnSeparation(Fixture f1, Fixture f2)
         {
 
-            foreach (var item in Character.contacts)
+            foreach (MotorSphereContact c in Character.contacts)
             {
-                MotorSphereContact c = item;
                 if ((c.FixtureA == f1 && c.FixtureB == f2) || (c.FixtureA == f2 && c.FixtureB == f1))
                 {
                     Character.contacts.Remove(c);
@@ -106,9 +105,8 @@ namespace BrariTro.Episode1.Components.Physics
                 }
             }
 
-            foreach (var item in Contacts)
+            foreach (MotorSphereContact c in Contacts)
             {
-                MotorSphereContact c = item;
                 if ((c.FixtureA == f1 && c.FixtureB == f2) || (c.FixtureA == f2 && c.FixtureB == f1))
                 {
                     Contacts.Remove(c);
