@@ -4,8 +4,7 @@ using Microsoft.Xna.Framework;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Factories;
 using BrariTro.Episode1.Levels;
-using MotorSphereContact = FarseerPhysics.Dynamics.Contacts.Contact;
-using FARCollision = FarseerPhysics.Collision.Shapes;
+using FarseerPhysics.Dynamics.Contacts;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace BrariTro.Episode1.Components.Physics
@@ -18,7 +17,7 @@ namespace BrariTro.Episode1.Components.Physics
 
         public PlayableCharacter Character;
         public FarseerPhysics.Dynamics.Fixture Fix;
-        public List<MotorSphereContact> Contacts = new List<MotorSphereContact>();
+        public List<Contact> Contacts = new List<Contact>();
 
         public Body MotorWheel;
         public FarseerPhysics.Dynamics.Joints.RevoluteJoint Motor;
@@ -50,7 +49,7 @@ namespace BrariTro.Episode1.Components.Physics
         }
 
 
-        public bool MotorSphereOnCollision(Fixture f1, Fixture f2, MotorSphereContact contact)
+        public bool MotorSphereOnCollision(Fixture f1, Fixture f2, Contact contact)
         {
             if (f2.UserData != null)
             {
@@ -85,7 +84,7 @@ namespace BrariTro.Episode1.Components.Physics
             }
             return true;
         }
-        private void AddContact(MotorSphereContact contact)
+        private void AddContact(Contact contact)
         {
             Character.contacts.Add(contact);
             Contacts.Add(contact);
@@ -96,7 +95,7 @@ namespace BrariTro.Episode1.Components.Physics
         public void MotorSphereOnSeparation(Fixture f1, Fixture f2)
         {
 
-            foreach (MotorSphereContact c in Character.contacts)
+            foreach (Contact c in Character.contacts)
             {
                 if ((c.FixtureA == f1 && c.FixtureB == f2) || (c.FixtureA == f2 && c.FixtureB == f1))
                 {
@@ -105,7 +104,7 @@ namespace BrariTro.Episode1.Components.Physics
                 }
             }
 
-            foreach (MotorSphereContact c in Contacts)
+            foreach (Contact c in Contacts)
             {
                 if ((c.FixtureA == f1 && c.FixtureB == f2) || (c.FixtureA == f2 && c.FixtureB == f1))
                 {
