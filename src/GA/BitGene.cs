@@ -9,7 +9,7 @@ namespace BrariTro.GA {
 
     public class BitGene {
         public static readonly byte[] ZeroUint16 = { 0, 0 };
-        public static readonly byte[] MaxUint16 = { (byte)0xFF, (byte)0xFF };
+        public static readonly byte[] MaxUint16 = { 0xFF, 0xFF };
         private static readonly byte[] Tmp = { 0, 0 };
         public BitArray bits = new BitArray(111);
 
@@ -35,21 +35,21 @@ namespace BrariTro.GA {
         /// Частота нажимания
         /// </summary>
         public int FightFP {
-            get => (int)IntegerValue(14, 4) + 5;
+            get => IntegerValue(14, 4) + 5;
             set => SetIntegerValue((ushort)(value - 5), 14, 4);
         }
         /// <summary>
         /// Диапазон времени между нажиманиями
         /// </summary>
         public int FightFPmul {
-            get => (int)IntegerValue(18, 2) + 2;
+            get => IntegerValue(18, 2) + 2;
             set => SetIntegerValue((ushort)(value - 2), 18, 2);
         }
         /// <summary>
         /// Начальный момент нажимания
         /// </summary>
         public int FightFPfirst {
-            get => (int)IntegerValue(20, 2) + 2;
+            get => IntegerValue(20, 2) + 2;
             set => SetIntegerValue((ushort)(value - 2), 20, 2);
         }
         /// <summary>

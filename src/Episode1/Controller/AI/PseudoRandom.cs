@@ -18,7 +18,7 @@ namespace BrariTro.Episode1.Controller.AI
         public Int32 GetInt32()
         {
             generator.GetBytes(data);
-            return BitConverter.ToInt32(data, (int)data[1]);
+            return BitConverter.ToInt32(data, data[1]);
         }
 
         public Int32 GetInt32(int min, int max)
