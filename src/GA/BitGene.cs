@@ -143,8 +143,8 @@ namespace BrariTro.GA {
             arr.CopyTo(Tmp,0);
             return BitConverter.ToUInt16(Tmp, 0);
         }
-        private void SetSingleValue(float value, ushort pos, ushort length, float minimum, float step) { ushort val = (ushort)Math.Round((value - minimum) / step); SetIntegerValue(val, pos, length); }
-        private void SetIntegerValue(ushort value, ushort pos, ushort length, ushort minimum, ushort step) { ushort val = (ushort)((value - minimum) / step); SetIntegerValue(val, pos, length); }
+        private void SetSingleValue(float value, ushort pos, ushort length, float minimum, float step) { SetIntegerValue((ushort)Math.Round((value - minimum) / step), pos, length); }
+        private void SetIntegerValue(ushort value, ushort pos, ushort length, ushort minimum, ushort step) { SetIntegerValue((ushort)((value - minimum) / step), pos, length); }
         private void SetIntegerValue(ushort value, ushort pos, ushort length) {
             value = (ushort)Math.Min(value, (1 << length) - 1); // the field's largest step, not its low bits
             BitArray def = new BitArray(BitConverter.GetBytes(value));

@@ -34,8 +34,7 @@ namespace BrariTro.Episode1.Components.Swarms
                 Rotation = VectorToAngle(d);
             }
 
-            Vector2 Direction = AngleToVector(Rotation);
-            Move(Direction);
+            Move(AngleToVector(Rotation));
 
             if (Vector2.Distance(Position, swarm.start) >= swarm.maxDistance)
             {

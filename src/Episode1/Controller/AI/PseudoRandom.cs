@@ -23,8 +23,7 @@ namespace BrariTro.Episode1.Controller.AI
 
         public Int32 GetInt32(int min, int max)
         {
-            int res = GetInt32(max - min + 1);
-            return res + min;
+            return GetInt32(max - min + 1) + min;
         }
 
         public Int32 GetInt32(int max)
