@@ -147,8 +147,8 @@ namespace BrariTro.GA {
         private void SetIntegerValue(ushort value, ushort pos, ushort length, ushort minimum, ushort step) { SetIntegerValue((ushort)((value - minimum) / step), pos, length); }
         private void SetIntegerValue(ushort value, ushort pos, ushort length) {
             value = (ushort)Math.Min(value, (1 << length) - 1); // the field's largest step, not its low bits
-            BitArray def = new BitArray(BitConverter.GetBytes(value));
-            for (int i = 0; i < length; i++) { bits.Set(i + pos, def.Get(i)); }
+            BitArray valueBits = new BitArray(BitConverter.GetBytes(value));
+            for (int i = 0; i < length; i++) { bits.Set(i + pos, valueBits.Get(i)); }
         }
 
         public static BitGene FromBase64String(string line) {

@@ -68,9 +68,9 @@ namespace BrariTro.Episode1.Components.Swarms
         public double Fitness(Vector2 pos)
         {
             double fitness = 1f / Vector2.DistanceSquared(pos, start) * 10;
-            foreach (var fv in history)
+            foreach (var visited in history)
             {
-                if (fv == pos)
+                if (visited == pos)
                 {
                     return fitness;
                 }

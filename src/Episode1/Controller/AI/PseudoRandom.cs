@@ -28,9 +28,9 @@ namespace BrariTro.Episode1.Controller.AI
 
         public Int32 GetInt32(int max)
         {
-            Int32 rr = GetInt32() % max;
-            if (rr < 0) return -rr;
-            return rr;
+            Int32 remainder = GetInt32() % max;
+            if (remainder < 0) return -remainder;
+            return remainder;
         }
     }
 }
