@@ -59,7 +59,6 @@ namespace BrariTro.Episode1.Components
 
         void markWinner()
         {
-            Dictionary<int, int> WinnerValues = new Dictionary<int, int>();
             int MaxValue = 0;
             List<int> Positions = new List<int>();
             if (game.GameManager.PositionFactor == PositionFactors.Kills)

@@ -82,9 +82,6 @@ namespace BrariTro.Episode1.Components
 
         public override void Initialize()
         {
-            int x = 50;
-            int jesus = 25;
-
             activePlayers = game.PlayerCount;
             Point screenSize = game.ScreenSize;
 
