@@ -97,9 +97,8 @@ namespace BrariTro.Episode1.Components
             {
                 int iValue = Int32.MaxValue;
                 List<int> temp = new List<int>();
-                foreach (var x in Positions)
+                foreach (int i in Positions)
                 {
-                    int i = x;
                     if (game.GameManager.Statistics[i].Deaths == iValue)
                     {
                         temp.Add(i);
@@ -113,9 +112,8 @@ namespace BrariTro.Episode1.Components
                 }
                 Positions = temp;
             }
-            foreach(var x in Positions)
+            foreach(int i in Positions)
             {
-                int i = x;
                 IconsImages[i].Visible = true;
             }
         }

@@ -51,9 +51,8 @@ namespace BrariTro.Episode1.Components
 
         public void SensorOnSeparation(Fixture f1, Fixture f2)
         {
-            foreach (var item in Contacts)
+            foreach (var c in Contacts)
             {
-                var c = item;
                 if ((c.FixtureA == f1 && c.FixtureB == f2) || (c.FixtureA == f2 && c.FixtureB == f1))
                 {
                     Contacts.Remove(c);

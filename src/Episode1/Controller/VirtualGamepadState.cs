@@ -19,8 +19,7 @@ namespace BrariTro.Episode1.Controller
         {
             get
             {
-                byte[] b = new byte[1];
-                return new VirtualGamepadState(b);
+                return new VirtualGamepadState(new byte[1]);
             }
         }
 
