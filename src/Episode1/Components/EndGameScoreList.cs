@@ -95,22 +95,22 @@ namespace BrariTro.Episode1.Components
             }
             if (game.GameManager.getGameType() == GameType.Frags && Positions.Count > 1)
             {
-                int iValue = Int32.MaxValue;
-                List<int> temp = new List<int>();
+                int fewestDeaths = Int32.MaxValue;
+                List<int> fewestDeathsPositions = new List<int>();
                 foreach (int i in Positions)
                 {
-                    if (game.GameManager.Statistics[i].Deaths == iValue)
+                    if (game.GameManager.Statistics[i].Deaths == fewestDeaths)
                     {
-                        temp.Add(i);
+                        fewestDeathsPositions.Add(i);
                     }
-                    if (game.GameManager.Statistics[i].Deaths < iValue)
+                    if (game.GameManager.Statistics[i].Deaths < fewestDeaths)
                     {
-                        iValue = game.GameManager.Statistics[i].Deaths;
-                        temp.Clear();
-                        temp.Add(i);
+                        fewestDeaths = game.GameManager.Statistics[i].Deaths;
+                        fewestDeathsPositions.Clear();
+                        fewestDeathsPositions.Add(i);
                     }
                 }
-                Positions = temp;
+                Positions = fewestDeathsPositions;
             }
             foreach(int i in Positions)
             {
