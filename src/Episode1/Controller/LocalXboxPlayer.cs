@@ -29,17 +29,17 @@ namespace BrariTro.Episode1.Controller
             if (!ActualState.IsConnected)
                 return;
             bool moveLeft = ActualState.IsButtonDown(Buttons.DPadLeft) || ActualState.IsButtonDown(Buttons.LeftThumbstickLeft);
-            SetState(moveLeft, 1);
+            SetState(moveLeft, (int)VirtualPad.LEFT);
             bool moveRight = ActualState.IsButtonDown(Buttons.DPadRight) || ActualState.IsButtonDown(Buttons.LeftThumbstickRight);
-            SetState(moveRight, 3);
+            SetState(moveRight, (int)VirtualPad.RIGHT);
             bool jump = ActualState.IsButtonDown(Buttons.DPadUp) || ActualState.IsButtonDown(Buttons.LeftThumbstickUp);
-            SetState(jump, 0);
+            SetState(jump, (int)VirtualPad.JUMP);
             bool duck = ActualState.IsButtonDown(Buttons.DPadDown) || ActualState.IsButtonDown(Buttons.LeftThumbstickDown);
-            SetState(duck, 2);
+            SetState(duck, (int)VirtualPad.DUCK);
             bool action = ActualState.IsButtonDown(Buttons.A) || ActualState.IsButtonDown(Buttons.RightTrigger);
-            SetState(action, 4);
+            SetState(action, (int)VirtualPad.ATTACK);
             bool defence = ActualState.IsButtonDown(Buttons.B) || ActualState.IsButtonDown(Buttons.LeftTrigger);
-            SetState(defence, 5);
+            SetState(defence, (int)VirtualPad.BLOCK);
         }
 
         public override void Dispose()
