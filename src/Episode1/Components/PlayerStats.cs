@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
-using FARSeerIO = FarseerPhysics.Dynamics;
+using FarseerPhysics.Dynamics;
 using System.ComponentModel;
 
 namespace BrariTro.Episode1.Components
