@@ -190,13 +190,13 @@ namespace BrariTro.Episode1.Controller
                 }
                 if (player.ControllerStateActual[(int)VirtualPad.LEFT])
                 {
-                    inputState[3] = true;
-                    inputState[1] = false;
+                    inputState[(int)VirtualPad.RIGHT] = true;
+                    inputState[(int)VirtualPad.LEFT] = false;
                 }
                 if (player.ControllerStateActual[(int)VirtualPad.RIGHT])
                 {
-                    inputState[1] = true;
-                    inputState[3] = false;
+                    inputState[(int)VirtualPad.LEFT] = true;
+                    inputState[(int)VirtualPad.RIGHT] = false;
                 }
                     
             }
@@ -288,7 +288,7 @@ namespace BrariTro.Episode1.Controller
         }
         public void ProcessMovement(GameTime time)
         {
-            if (inputState[(int)VirtualPad.LEFT] || inputState[3])
+            if (inputState[(int)VirtualPad.LEFT] || inputState[(int)VirtualPad.RIGHT])
             {
                 if (Status.Moving)
                 {
