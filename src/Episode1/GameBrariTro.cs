@@ -1725,7 +1725,7 @@ namespace BrariTro.Episode1
         /// <returns>true if processing of ths packet should be stopped (message already processed)</returns>
         private Boolean ProcessMessage(IMulticastPacket packet)
         {
-            if (packet.Type == (PacketType)5)
+            if (packet.Type == PacketType.Message)
             {
                 try
                 {
@@ -1736,7 +1736,7 @@ namespace BrariTro.Episode1
                     }
                     // message
                     this.ListViewMessages.Options.Add(String.Format("{0}> {1}", name,
-                    packet.GetText((ushort)6, packet.ContentSize)));
+                    packet.GetText(RawPacket.HeaderLength, packet.ContentSize)));
 
                     this.ListViewMessages.TraverseItems(this.ListViewMessages.Options.Count - 1 - this.ListViewMessages.SelectedIndex);
                     return true;
