@@ -605,7 +605,7 @@ namespace BrariTro.Episode1
 
                 this.MM.ShowModalMessageBox("Creating a new game session ....\r\nPatience please", false);
 
-                session.CreateGameSession((Int32)((InlineStringList)this.MM.Displayables["listChooseGroupNewGame"]).SelectedIndex, this.TextBoxMultiplayerName.Text,
+                session.CreateGameSession(((InlineStringList)this.MM.Displayables["listChooseGroupNewGame"]).SelectedIndex, this.TextBoxMultiplayerName.Text,
                     ListMaps.SelectedValue.Param, ListPlayerCount.SelectedValue, this.ListGameType.SelectedValue, this.ListLivesCount.SelectedValue, this.ListLevelTime.SelectedValue, this.ListKillsCount.SelectedValue);
             }
             else
@@ -690,14 +690,14 @@ namespace BrariTro.Episode1
         {
             this.MM.ShowModalMessageBox("Please wait until you are joined into game session.",false);
             var serversList = this.MM.Displayables["listChooseGroup"] as InlineStringList;
-            session.JoinGameSession((Int32)serversList.SelectedIndex, this.TextBoxMultiplayerName.Text);
+            session.JoinGameSession(serversList.SelectedIndex, this.TextBoxMultiplayerName.Text);
         }
 
         public void FindRemoteGamepad()
         {
             var serversList = this.MM.Displayables["listChooseGroup"] as InlineStringList;
             client.ClientName = this.TextBoxMultiplayerName.Text;
-            client.JoinGroup(session.GetAddress((Int32)serversList.SelectedIndex), 56982);
+            client.JoinGroup(session.GetAddress(serversList.SelectedIndex), 56982);
         }
 
         public void LeaveGroup()
@@ -1433,7 +1433,7 @@ namespace BrariTro.Episode1
 
             foreach (AMenuItem item in m.MenuItems)
             {
-                ((AMenuItem)item).IsEnabled = !(session.Connection == GameSession.ConnectionType.Slave && !(item is Button)) || item is MenuItem;
+                item.IsEnabled = !(session.Connection == GameSession.ConnectionType.Slave && !(item is Button)) || item is MenuItem;
             }
 
             m.MenuItems.First(item => item.Name == "menuItemCreateGame").Visible = session.Connection != GameSession.ConnectionType.Slave;

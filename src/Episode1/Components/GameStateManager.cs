@@ -48,16 +48,16 @@ namespace BrariTro.Episode1.Components
             {
                 if (this.remainingTime < TimeSpan.FromSeconds(30))
                 {
-                    this.game.Hud.Time = string.Format("{0:00}.{1:0}", (object) this.remainingTime.Seconds, (object) (this.remainingTime.Milliseconds / 100));
+                    this.game.Hud.Time = string.Format("{0:00}.{1:0}", this.remainingTime.Seconds, this.remainingTime.Milliseconds / 100);
                 }
                 else
                 {
-                    this.game.Hud.Time = string.Format("{0:00}:{1:00}", (object) ((int) this.remainingTime.TotalMinutes), (object) this.remainingTime.Seconds);
+                    this.game.Hud.Time = string.Format("{0:00}:{1:00}", (int) this.remainingTime.TotalMinutes, this.remainingTime.Seconds);
                 }
             }
             else
             {
-                this.game.Hud.Time = string.Format("{0:00}:{1:00}", (object) ((int) this.remainingTime.TotalMinutes), (object) this.remainingTime.Seconds);
+                this.game.Hud.Time = string.Format("{0:00}:{1:00}", (int) this.remainingTime.TotalMinutes, this.remainingTime.Seconds);
             }
         }
     }

@@ -430,7 +430,7 @@ namespace BrariTro.Episode1.Components
             int i = 1;
             for (; i < 6 && i < blurSize; i++)
             {
-                Vector2 position = Position - ((((float)i) * 0.05f) * direction);
+                Vector2 position = Position - ((i * 0.05f) * direction);
                 DrawModelItself(
                     ConstructMatrix(position, Direction, CharPhysx.Torso.Rotation, CharPhysx.DrawOffset),
                     i * 0.05f + 0.05f
