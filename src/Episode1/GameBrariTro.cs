@@ -1553,8 +1553,7 @@ namespace BrariTro.Episode1
                     player.Update();
                 }
 
-                var tg = this.TargetElapsedTime.TotalSeconds;
-                this.PhysicsWorld.Step((float)tg);
+                this.PhysicsWorld.Step((float)this.TargetElapsedTime.TotalSeconds);
 
                 base.Update(gameTime);
                 scheduler.LastWorker.Update(gameTime);
