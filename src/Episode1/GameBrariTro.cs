@@ -49,7 +49,7 @@ namespace BrariTro.Episode1
         private Boolean doScreenshot;
         private Boolean gameInitializing;
         private String initializedLevel;
-        private GraphicsDevice levelEditor;
+        private GraphicsDevice levelEditorDevice;
 
         private MulticastClient client;
         private GameSession session;
@@ -197,9 +197,9 @@ namespace BrariTro.Episode1
         {
             get
             {
-                if (this.levelEditor != null)
+                if (this.levelEditorDevice != null)
                 {
-                    return this.levelEditor;
+                    return this.levelEditorDevice;
                 }
                 return base.GraphicsDevice;
             }
@@ -217,9 +217,9 @@ namespace BrariTro.Episode1
 
         public GameBrariTro() : this(null) { }
 
-        public GameBrariTro(GraphicsDevice levelEdior)
+        public GameBrariTro(GraphicsDevice levelEditorDevice)
         {
-            this.levelEditor = levelEdior;
+            this.levelEditorDevice = levelEditorDevice;
             graphics = new GraphicsDeviceManager(this);
             MaxPlayers = 4;
             Content.RootDirectory = "Content";
