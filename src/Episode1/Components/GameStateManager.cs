@@ -23,7 +23,7 @@ namespace BrariTro.Episode1.Components
 
         public int MaxKills;
 
-        int cntdn;
+        int nextCountdownSound;
         bool CountDown;
         Random rnd;
 
@@ -108,7 +108,7 @@ namespace BrariTro.Episode1.Components
             powerUpTextures = this.game.ModelPresets["PowerUps"];
             
             this.game.SoundPlayer.PlaySoundEffect("Prepare",Vector2.Zero);
-            cntdn = 5;
+            nextCountdownSound = 5;
         }
 
         public override void Update(GameTime gameTime)
@@ -118,39 +118,39 @@ namespace BrariTro.Episode1.Components
                 RemainingTime -= gameTime.ElapsedGameTime;
                 #region Sounds
 
-                if (remainingTime.TotalSeconds <= 5.9 && cntdn == 5)
+                if (remainingTime.TotalSeconds <= 5.9 && nextCountdownSound == 5)
                 {
                     game.SoundPlayer.PlaySoundEffect("5",Vector2.Zero);
-                    cntdn--;
+                    nextCountdownSound--;
                 }
-                if (remainingTime.TotalSeconds <= 4.9 && cntdn == 4)
+                if (remainingTime.TotalSeconds <= 4.9 && nextCountdownSound == 4)
                 {
                     game.SoundPlayer.PlaySoundEffect("4",Vector2.Zero);
-                    cntdn--;
+                    nextCountdownSound--;
                 }
 
-                if (remainingTime.TotalSeconds <= 3.9 && cntdn == 3)
+                if (remainingTime.TotalSeconds <= 3.9 && nextCountdownSound == 3)
                 {
                     game.SoundPlayer.PlaySoundEffect("3",Vector2.Zero);
-                    cntdn--;
+                    nextCountdownSound--;
                 }
 
-                if (remainingTime.TotalSeconds <= 2.9 && cntdn == 2)
+                if (remainingTime.TotalSeconds <= 2.9 && nextCountdownSound == 2)
                 {
                     game.SoundPlayer.PlaySoundEffect("2",Vector2.Zero);
-                    cntdn--;
+                    nextCountdownSound--;
                 }
 
-                if (remainingTime.TotalSeconds <= 1.9 && cntdn == 1)
+                if (remainingTime.TotalSeconds <= 1.9 && nextCountdownSound == 1)
                 {
                     game.SoundPlayer.PlaySoundEffect("1",Vector2.Zero);
-                    cntdn--;
+                    nextCountdownSound--;
                 }
 
-                if (remainingTime.TotalSeconds <= 0.9 && cntdn == 0)
+                if (remainingTime.TotalSeconds <= 0.9 && nextCountdownSound == 0)
                 {
                     game.SoundPlayer.PlaySoundEffect("0",Vector2.Zero);
-                    cntdn--;
+                    nextCountdownSound--;
                 }
                 #endregion
 
