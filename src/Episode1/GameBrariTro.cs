@@ -1658,16 +1658,16 @@ namespace BrariTro.Episode1
 
             Int32 gamepadID = 0;
             var wp7 = this.RemoteGamepads();
-            Int32 w7c = 0;
+            Int32 wp7Used = 0;
             var mp = this.ModelPresets["Controllers"];
             for (int i = 0; i < this.PlayerCount; i++)
             {
                 this.ControllerImages[i].Visible = true;
                 
-                if (wp7.Length > w7c)
+                if (wp7.Length > wp7Used)
                 {
                     this.ControllerImages[i].Texture = mp["WP7"].Texture;
-                    w7c++;
+                    wp7Used++;
                     continue;
                 }
 
