@@ -43,7 +43,7 @@ namespace BrariTro.Episode1.Controller.Net
             timerCheckReadiness = new XNATimer(game) { Interval = TimeSpan.FromSeconds(15) };
             timerCheckReadiness.Tick += new EventHandler(timerCheckReadiness_Tick);
             SyncRoot = new object();
-            packet = new RawPacket((ushort)6);
+            packet = new RawPacket(RawPacket.HeaderLength);
         }
 
         void timerCheckReadiness_Tick(object sender, EventArgs e)
@@ -210,7 +210,7 @@ namespace BrariTro.Episode1.Controller.Net
             {
                 if (client.MyID == packet.SenderID)
                     return true;
-                String req = packet.GetText((ushort)6, packet.ContentSize);
+                String req = packet.GetText(RawPacket.HeaderLength, packet.ContentSize);
                 try
                 {
                     String resp = GameInfo[req];                    
