@@ -71,7 +71,7 @@ namespace CyviTia.XNA.RemoteController
             if (TouchPanel.EnabledGestures != GestureType.HorizontalDrag)
                 TouchPanel.EnabledGestures |= GestureType.HorizontalDrag;
                          
-            if ((int)TouchPanel.EnabledGestures !=(int) GestureType.VerticalDrag)
+            if (TouchPanel.EnabledGestures != GestureType.VerticalDrag)
                 TouchPanel.EnabledGestures |= GestureType.VerticalDrag;
 
             if (TouchPanel.EnabledGestures != GestureType.Pinch)

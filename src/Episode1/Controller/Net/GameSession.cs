@@ -307,7 +307,7 @@ namespace BrariTro.Episode1.Controller.Net
         {
             if (GameInfo.ContainsKey(req))
             {
-                GameInfo[req] = (String)response;
+                GameInfo[req] = response;
             }
             else
             {

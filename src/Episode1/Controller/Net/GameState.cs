@@ -172,7 +172,7 @@ namespace BrariTro.Episode1.Controller.Net
                 Packet = new RawPacket((ushort)(GameStatePacket.ExtendedHeaderLength + 4))
                 {
                     SenderID = client.MyID,
-                    Type = (PacketType)PacketType.Data
+                    Type = PacketType.Data
                 },
                 Type = GameStatePacketType.CharacterStatistics
             };
@@ -182,11 +182,11 @@ namespace BrariTro.Episode1.Controller.Net
                 Packet = new RawPacket((ushort)(27))
                 {
                     SenderID = client.MyID,
-                    Type = (PacketType)PacketType.Data
+                    Type = PacketType.Data
                 },
                 Type = GameStatePacketType.PowerupReset
             };
-            packetPowerup.Packet.Type = (PacketType)PacketType.Data;
+            packetPowerup.Packet.Type = PacketType.Data;
 
 
             packetRespawn = new GameStatePacket()
@@ -194,11 +194,11 @@ namespace BrariTro.Episode1.Controller.Net
                 Packet = new RawPacket()
                 {
                     SenderID = client.MyID,
-                    Type = (PacketType)(PacketType.Data)
+                    Type = PacketType.Data
                 },
                 Type = GameStatePacketType.NextCharacterRespawn
             };
-            packetRespawn.Packet.Type = (PacketType)PacketType.Data;
+            packetRespawn.Packet.Type = PacketType.Data;
             
 
             packetCharState = new GameStatePacket()
@@ -209,7 +209,7 @@ namespace BrariTro.Episode1.Controller.Net
                 }
             };
             packetCharState.Packet.ContentSize = 13;
-            packetCharState.Packet.Type = (PacketType)(PacketType.Data);
+            packetCharState.Packet.Type = PacketType.Data;
 
             tempPacket = new GameStatePacket();
 
