@@ -128,9 +128,9 @@ namespace CyviTia.XNA.RemoteController
             {
                 if (this.ThumbstickHit)
                 {
-                    Vector2 v2 = hit - lastThumbstickHit;
-                    if (this.ThumbstickBounds.ContainsCropped(this.Thumbstick.LocationV2() + v2))
-                        Thumbstick = Thumbstick.OffsetXY(v2);
+                    Vector2 delta = hit - lastThumbstickHit;
+                    if (this.ThumbstickBounds.ContainsCropped(this.Thumbstick.LocationV2() + delta))
+                        Thumbstick = Thumbstick.OffsetXY(delta);
                 }
                 else
                 {

@@ -37,7 +37,7 @@ namespace BrariTro.Episode1.Controller.Net
             this.client = client;
             this.game = game;
             this.client.GroupMembershipChanged += new Action<MulticastClient, bool>(client_GroupMembershipChanged);
-            requests = GetType().GetFields().Where(tp => tp.IsLiteral).Select(tp => tp.GetValue(this).ToString()).ToArray();
+            requests = GetType().GetFields().Where(field => field.IsLiteral).Select(field => field.GetValue(this).ToString()).ToArray();
             timerDownload = new XNATimer(game) { Interval = TimeSpan.FromMilliseconds(100) };
             timerDownload.Tick += new EventHandler(timerDownload_Tick);
             timerCheckReadiness = new XNATimer(game) { Interval = TimeSpan.FromSeconds(15) };
@@ -289,8 +289,8 @@ namespace BrariTro.Episode1.Controller.Net
             }
             if (pready)
             {
-                int rc = client.Presence.Count(ggg => ggg.ReadyToPlay);
-                if (rc == client.Presence.Count && GameSessionReady != null)
+                int readyCount = client.Presence.Count(m => m.ReadyToPlay);
+                if (readyCount == client.Presence.Count && GameSessionReady != null)
                 {
                     GameSessionReady(this);
                 }
