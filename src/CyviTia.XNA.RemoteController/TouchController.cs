@@ -58,9 +58,7 @@ namespace CyviTia.XNA.RemoteController
             this.Attack = new Rectangle(620, 330, 120, 120);
             this.Defence = new Rectangle(500, 330, 120, 120);
 
-            var tcomponent = this.Game.Components.Where(item => item is TouchController);
-
-            if (tcomponent.Count() > 0)
+            if (this.Game.Components.Where(item => item is TouchController).Count() > 0)
                 throw new InvalidOperationException("Cannot create duplicate touch controller");
 
             this.vgstate = VirtualGamepadState.Default;
