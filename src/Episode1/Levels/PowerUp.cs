@@ -53,7 +53,7 @@ namespace BrariTro.Episode1.Levels
 
             if (loadPhysics)
             {
-                Sensor = BodyFactory.CreateCircle(Game.PhysicsWorld, 0.15f, 1, (object)"powerup");
+                Sensor = BodyFactory.CreateCircle(Game.PhysicsWorld, 0.15f, 1, "powerup");
                 Sensor.SetTransform(new Vector2(Config.Transforms.Translation.X, Config.Transforms.Translation.Y), 0);
                 Sensor.IsSensor = true;
                 Sensor.OnCollision += SensorOnCollision;
