@@ -122,9 +122,7 @@ namespace BrariTro.Episode1.Levels
 
         public Level ConstructLevel(GameBrariTro game, bool physics)
         {
-            Level l = new Level(game,this, physics);
-
-            return l;
+            return new Level(game,this, physics);
         }
 
         public static Level LoadLevel(string path, GameBrariTro game)
