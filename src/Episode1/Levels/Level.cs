@@ -68,13 +68,13 @@ namespace BrariTro.Episode1.Levels
 
             ReloadPlatforms(components);
 
-            bool a = false;
+            bool networkGame = false;
             try
             {
-                a = (Game as GameBrariTro).NewtworkGame;
+                networkGame = (Game as GameBrariTro).NewtworkGame;
             }
             catch { }
-            if (!a)
+            if (!networkGame)
             {
                 ReloadPowerups(components);
             }
@@ -196,13 +196,13 @@ namespace BrariTro.Episode1.Levels
                 components.Remove(bi);
                 bi.Dispose();
             });
-            bool a = false;
+            bool networkGame = false;
             try
             {
-                a = (Game as GameBrariTro).NewtworkGame;
+                networkGame = (Game as GameBrariTro).NewtworkGame;
             }
             catch { }
-            if (!a)
+            if (!networkGame)
             {
                 PowerupItems.ForEach(pu =>
                 {
