@@ -90,10 +90,10 @@ namespace BrariTro.Episode1.Levels
         {
             if (PowerupItems != null)
             {
-                PowerupItems.ForEach(pt =>
+                PowerupItems.ForEach(pu =>
                 {
-                    components.Remove(pt);
-                    pt.Dispose();
+                    components.Remove(pu);
+                    pu.Dispose();
                 });
                 PowerupItems.Clear();
             }
@@ -105,9 +105,9 @@ namespace BrariTro.Episode1.Levels
             int indexp = 0;
             foreach (var puconfig in Config.PowerUpConfigs)
             {                
-                PowerUp pt = new PowerUp(Game as GameBrariTro, puconfig, loadPhysics,indexp++);
-                PowerupItems.Add(pt);
-                components.Add(pt);
+                PowerUp pu = new PowerUp(Game as GameBrariTro, puconfig, loadPhysics,indexp++);
+                PowerupItems.Add(pu);
+                components.Add(pu);
             }
         }
 
