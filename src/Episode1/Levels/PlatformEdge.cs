@@ -11,7 +11,7 @@ namespace BrariTro.Episode1.Levels
         List<PlatformEdge> edges;
         public PlatformEdges(IEnumerable<PlatformTile> tiles)
         {
-            this.edges = tiles.Select(pc => pc.edge).ToList();
+            this.edges = tiles.Select(tile => tile.edge).ToList();
         }
 
         public bool NearestOver(Vector2 pos, ref PlatformEdge edge)
