@@ -80,20 +80,20 @@ namespace BrariTro.Controller.AI
 
         public void Stop() //move operations
         {
-            SetState(false, 1);
-            SetState(false, 3);
+            SetState(false, (int)VirtualPad.LEFT);
+            SetState(false, (int)VirtualPad.RIGHT);
         }
 
         public void GoRight()
         {
-            SetState(true, 3);
-            SetState(false, 1);
+            SetState(true, (int)VirtualPad.RIGHT);
+            SetState(false, (int)VirtualPad.LEFT);
         }
 
         public void GoLeft()
         {
-            SetState(false, 3);
-            SetState(true, 1);
+            SetState(false, (int)VirtualPad.RIGHT);
+            SetState(true, (int)VirtualPad.LEFT);
         }
 
         public void JumpLeft(PlatformEdge pe)
@@ -112,26 +112,26 @@ namespace BrariTro.Controller.AI
 
         public void Defence()
         {
-            SetState(true, 5);
-            SetState(false, 4);
+            SetState(true, (int)VirtualPad.BLOCK);
+            SetState(false, (int)VirtualPad.ATTACK);
         }
 
         public void Attack()
         {
-            SetState(false, 5);
-            SetState(true, 4);
+            SetState(false, (int)VirtualPad.BLOCK);
+            SetState(true, (int)VirtualPad.ATTACK);
         }
 
         public void Duck()
         {
-            SetState(false, 0);
-            SetState(true, 2);
+            SetState(false, (int)VirtualPad.JUMP);
+            SetState(true, (int)VirtualPad.DUCK);
         }
 
         public void ResetVertical()
         {
-            SetState(false, 2);
-            SetState(false, 0);
+            SetState(false, (int)VirtualPad.DUCK);
+            SetState(false, (int)VirtualPad.JUMP);
         }
 
         public void Jump()
@@ -142,49 +142,49 @@ namespace BrariTro.Controller.AI
 
         protected  void JumpUnchecked()
         {
-            SetState(true, 0);
-            SetState(false, 2);
+            SetState(true, (int)VirtualPad.JUMP);
+            SetState(false, (int)VirtualPad.DUCK);
         }
 
         public void ResetAttack()
         {
             ResetVertical();
-            SetState(false, 5);
-            SetState(false, 4);
+            SetState(false, (int)VirtualPad.BLOCK);
+            SetState(false, (int)VirtualPad.ATTACK);
         }
 
         public bool Right
         {
-            get { return last[3]; }
+            get { return last[(int)VirtualPad.RIGHT]; }
         }
 
         public bool Left
         {
             get {
             
-                return last[1]; }
+                return last[(int)VirtualPad.LEFT]; }
         }
 
         public bool Punch
         {
-            get { return last[4]; }
+            get { return last[(int)VirtualPad.ATTACK]; }
         }
 
         public bool Defending
         {
-            get { return last[5]; }
+            get { return last[(int)VirtualPad.BLOCK]; }
         }
 
         public bool Down
         {
-            get { return last[2]; }
+            get { return last[(int)VirtualPad.DUCK]; }
         }
 
         public bool TurningBack
         {
             get
             {
-                return (last[1] && actual[3]) || (last[3] && actual[1]);
+                return (last[(int)VirtualPad.LEFT] && actual[(int)VirtualPad.RIGHT]) || (last[(int)VirtualPad.RIGHT] && actual[(int)VirtualPad.LEFT]);
             }
         }
     }
