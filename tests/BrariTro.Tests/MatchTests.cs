@@ -251,6 +251,26 @@ namespace BrariTro.Tests
         }
 
         [Fact]
+        public void AnAiFighterStandingOnThePlatformItJumpedToRunsItsRulesAgain()
+        {
+            using (GameHarness harness = new GameHarness())
+            {
+                harness.StartMatch("Arena", "Frag limit", false, true);
+                harness.Frames(30);
+                GameBrariTro game = harness.Game;
+                PlayableCharacter fighter = game.characters["Player 2"];
+                IntelligentPlayer ai = (IntelligentPlayer)game.players["Player 2"];
+                Place(harness, game.characters["Player 1"], 2.5f);
+                Place(harness, fighter, 0);
+                ai.JumpLeft(fighter.Platform.edge);
+
+                // its opponent is far off on the same ground: the fight rule lets go of the jump
+                harness.Frame();
+                Assert.False(ai.ControllerStateActual[(int)VirtualPad.JUMP]);
+            }
+        }
+
+        [Fact]
         public void ThePlatformRuleTurnsAtARightEdgeWithNoLowerPlatformInReach()
         {
             using (GameHarness harness = new GameHarness())

@@ -58,7 +58,7 @@ namespace BrariTro.Controller.AI
 
                 if (desiredPlatform.HasValue)
                 {
-                    if (pos.Y - 0.05 > desiredPlatform.Value.Left.Y)
+                    if (pos.Y - 0.05 > desiredPlatform.Value.Left.Y && (character.Platform == null || character.Platform.edge != desiredPlatform.Value))
                     {
                         return;
                     }
