@@ -214,7 +214,7 @@ namespace BrariTro.Tests
         }
 
         [Fact]
-        public void TheFightRuleGoesForAnOpponentWithinItsFightingDistanceOnlyAndDucksThere()
+        public void TheFightRuleGoesForAnOpponentWithinItsFightingDistanceOnlyDucksThereAndEndsOnceItIsOutOfReach()
         {
             using (GameHarness harness = new GameHarness())
             {
@@ -247,6 +247,10 @@ namespace BrariTro.Tests
                     ducked = ai.ControllerStateActual[(int)VirtualPad.DUCK];
                 }
                 Assert.True(ducked);
+
+                // a duck lowers the fighter out of its opponent's reach: the fight is over and it stands up again
+                fight.Alter(ai, fighter.Position - new Vector2(0, 0.3f), fighter, game);
+                Assert.False(ai.ControllerStateActual[(int)VirtualPad.DUCK]);
             }
         }
 

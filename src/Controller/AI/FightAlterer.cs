@@ -75,7 +75,8 @@ namespace BrariTro.Controller.AI
             PlayableCharacter found = null;
 
             //get opponent
-            if (!Filter(game.characters.Values.Where(pc => pc.Name != character.Name && pc.FadeOut > 0), charPos, ref found, ref dist))
+            //one lost in a fight (a duck lowers the torso out of reach) ends the fight below
+            if (!Filter(game.characters.Values.Where(pc => pc.Name != character.Name && pc.FadeOut > 0), charPos, ref found, ref dist) && fightCycles == 0)
                 return true;
 
             //decide if you gonna stop and fight or run to opponent
