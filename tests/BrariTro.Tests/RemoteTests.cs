@@ -85,12 +85,14 @@ namespace BrariTro.Tests
             {
                 game.RunOneFrame();
                 TouchController touch = new TouchController(game) { UseArrows = true };
-                RemoteController phone = new RemoteController(game, touch, group);
-                game.Components.Add(phone);
                 MulticastClient client = new MulticastClient(game) { ClientName = "game" };
                 try
                 {
+                    // the game is in the group before the phone joins it, as after "Find remote gamepad"
                     client.JoinGroup(group, 56982);
+                    SpinWait.SpinUntil(() => client.InClub, 5000);
+                    RemoteController phone = new RemoteController(game, touch, group);
+                    game.Components.Add(phone);
                     GroupMember pad = null;
                     Stopwatch watch = Stopwatch.StartNew();
                     while ((pad = client.Presence.ToArray().FirstOrDefault(m => m.Name.Contains("gamepad"))) == null || !client.InClub)
